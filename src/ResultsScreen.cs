@@ -357,8 +357,9 @@ namespace ZalveZo
                 if (on) NeonGui.Glow(b, Label(options[i]), button, i == 0 ? Cyan : Color.white);
                 else NeonGui.Text(b, Label(options[i]), button, Dim);
 
-                // The mouse waits out the same delay as the keyboard and gamepad
-                if (AcceptingInput && Event.current.type == EventType.MouseMove && b.Contains(Event.current.mousePosition) && selected != i) { selected = i; MenuSounds.Play(MenuSound.Move); }
+                // The mouse waits out the same delay as the keyboard and gamepad. A built game sends
+                // no MouseMove event, so hovering is checked on Repaint, when the mouse has moved.
+                if (AcceptingInput && Event.current.type == EventType.Repaint && Mouse.current?.delta.ReadValue().sqrMagnitude > 0f && b.Contains(Event.current.mousePosition) && selected != i) { selected = i; MenuSounds.Play(MenuSound.Move); }
                 // The click is consumed so no other GUI control also reacts to it.
                 if (AcceptingInput && Event.current.type == EventType.MouseDown && b.Contains(Event.current.mousePosition)) { Event.current.Use(); Choose(options[i]); }
             }

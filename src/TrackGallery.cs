@@ -274,8 +274,10 @@ namespace ZalveZo {
                 DrawCard(card, i);
 
                 // Hovering selects the card but does not pick it, and the move sound plays only
-                // when the selection actually changes.
-                if (Event.current.type == EventType.MouseMove && card.Contains(Event.current.mousePosition) && selected != i) {
+                // when the selection actually changes. A built game sends no MouseMove event, so the
+                // pointer is checked once a frame, on Repaint, when the mouse has moved.
+                if (Event.current.type == EventType.Repaint && Mouse.current?.delta.ReadValue().sqrMagnitude > 0f
+                    && card.Contains(Event.current.mousePosition) && selected != i) {
                     selected = i;
                     MenuSounds.Play(MenuSound.Move);
                 }

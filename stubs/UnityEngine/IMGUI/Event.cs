@@ -6,7 +6,6 @@ namespace UnityEngine
     public enum EventType
     {
         MouseDown = 0,
-        MouseMove = 2,
         Repaint = 7,
         Layout = 8,
         Used = 12,
