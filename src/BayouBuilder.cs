@@ -71,9 +71,9 @@ namespace ZalveZo
 			// Heights are relative to the road point, so subtracting level turns them into
 			// absolute heights.
 			float level = track[i].Position.y;
-			// Over 6 m it falls from 0.1 m under the road to 0.9 m below world zero; at a = 3 it
-			// is halfway.
-			if (a < Bank) return Mathf.Lerp(-0.1f, -0.9f - level, a / Bank);
+			// Over 6 m it falls from 0.1 m under the road to 1.6 m below world zero, where the
+			// ground beyond starts; at a = 3 it is halfway.
+			if (a < Bank) return Mathf.Lerp(-0.1f, -1.6f - level, a / Bank);
 			// Hummocks fade in over 20 m past the bank so there is no step where the bank ends.
 			return -1.6f - level + Hummock(x, z) * Mathf.SmoothStep(0f, 1f, (a - Bank) / 20f);
 		}
@@ -241,8 +241,8 @@ namespace ZalveZo
 				{
 					var p = origin + Vector3.Cross(Vector3.up, outward) * (c.x * size.x * 0.45f)
 						+ outward * (c.z * size.z * 0.45f);
-					// Stilts start 1 m below the water.
-					batches.For(bark).AddBeam(p - Vector3.up, centre, 0.25f, outward);
+					// Stilts start 1 m below the water and stand straight up to the floor's corner.
+					batches.For(bark).AddBeam(p - Vector3.up, new Vector3(p.x, centre.y, p.z), 0.25f, outward);
 				}
 
 				batches.For(planks).AddBox(centre - Vector3.up * 0.2f,

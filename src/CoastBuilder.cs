@@ -596,7 +596,8 @@ namespace ZalveZo
             // buried on slopes. The box is 1.5 m taller to make up for it.
             float g = Mathf.Min(GroundAt(pos - inland * (depth * 0.5f)), GroundAt(pos));     // lower of front and center ground
             float baseY = g - 1.5f;                                                          // footing sunk 1.5 m into any slope
-            Quaternion yaw = Quaternion.LookRotation(alongTrack, Vector3.up);
+            // Depth (size.z) runs inland and the frontage along the road.
+            Quaternion yaw = Quaternion.LookRotation(inland, Vector3.up);
             Material facade = mats.Facades[rng.Next(mats.Facades.Length)];
             var size = new Vector3(frontage, height + 1.5f, depth);
             batches.For(facade).AddBox(new Vector3(pos.x, baseY + size.y * 0.5f, pos.z), yaw, size, 32f, false,

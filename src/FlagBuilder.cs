@@ -56,10 +56,10 @@ namespace ZalveZo
             float gridW = grid.Width + 3f;
             foreach (int s in new[] { -1, 1 })
             {
-                // Grid poles stand 9.8 m up (the Lateral height argument) and 1.5 m outside the
-                // grid edge on each side.
-                Vector3 foot = grid.Lateral(s * gridW * 0.5f, 9.8f);
-                Vector3 top = foot + Vector3.up * 5f;
+                // Grid poles stand 9.8 m tall from the road's level, 1.5 m outside the grid edge on
+                // each side.
+                Vector3 foot = grid.Lateral(s * gridW * 0.5f, 0f);
+                Vector3 top = foot + Vector3.up * 9.8f;
                 batches.AddBeam(foot, top, 0.16f, Vector3.forward);
                 flags.Add(new FlagMount { Hoist = top - Vector3.up * 0.2f, Scale = 1.5f });
             }

@@ -216,7 +216,7 @@ namespace ZalveZo
                                            new Vector3(6f, 6f, 12f), 2f);   // paddle-box stern
             foreach (float side in new[] { -1f, 1f })
                 CityBuilder.AddText(unlitBatches.For(mats.Neon[0]),
-                                    c + new Vector3(0f, deckY - 1.4f, side * 5.05f),
+                                    c + new Vector3(0f, deckY - 1.4f, side * 6.05f),   // 5 cm off the 12 m top deck
                                     new Vector3(0f, 0f, side), Vector3.up, "TAHOE QUEEN", 1.1f, true);
             RequestLight(c + new Vector3(0f, deckY + 2f, -14f), WorldMaterials.WhitePalette[3], 12000f, 40f, true);
         }

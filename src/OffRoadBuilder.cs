@@ -264,8 +264,8 @@ namespace ZalveZo
                     // chunks farther than the cutoff from the track are left out
                     if (dist > TerrainCutoff) continue;
                     // Cells coarsen with distance: 6m under 300m, then 16m under 650m, then 32m,
-                    // or 64m past CoarseBeyond. ChunkSize divides evenly by each of these, so n is
-                    // a whole number.
+                    // or 64m past CoarseBeyond. BuildChunk fits a whole number of cells to the
+                    // chunk, so 6m becomes 256 / 43.
                     float cell = dist < 300 ? 6 : dist < 650 ? 16 : dist < CoarseBeyond ? 32 : 64;
                     // Candidates are chosen once per chunk, and the radius of 0.75 × ChunkSize
                     // covers the chunk's corners from its middle.
@@ -283,8 +283,10 @@ namespace ZalveZo
             // shared indexed vertices: normals from the gradient, UVs in world metres, and
             // skirts down along the chunk's edges.
             int n = Mathf.RoundToInt(ChunkSize / cell);
+            // The grid spans the chunk exactly, so it meets its neighbours' edges.
+            cell = ChunkSize / n;
             // Samples run from -1 to n + 1, so central differences still work on the edge points 0
-            // and n. With a 6m cell, n is about 43 and stride is 46.
+            // and n. With a 6m cell, n is 43 and stride is 46.
             int stride = n + 3;                        // gradient one point past the edge needs two past the cells
             var h = new float[stride * stride];
             var beyond = new float[stride * stride];   // HeightAt's out value, same table layout

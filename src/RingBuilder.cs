@@ -184,9 +184,9 @@ namespace ZalveZo
                         OnRing(sx, phi, FloorRadius - 1f) + AroundAt(phi) * 4.6f, 0.3f, Vector3.right);
                 }
             }
-            // A single broad light at the axis reaches the whole floor at a 200 m range, since the
-            // floor is about 500 m away.
-            RequestLight(Centre, WorldMaterials.VioletPalette[3], 80000f, 200f, true);
+            // A single broad light at the axis reaches the whole floor at a 560 m range: the floor
+            // is about 500 m away, and its corners at the end walls about 555 m.
+            RequestLight(Centre, WorldMaterials.VioletPalette[3], 80000f, 560f, true);
         }
 
         // ---------------------------------------------------------------
@@ -226,7 +226,7 @@ namespace ZalveZo
                 batches.For(fac).AddBox(c, rot, s, 32f, false,
                     new Vector2(rng.Next(8) / 8f, rng.Next(8) / 8f));
                 // Cap strip, and a signboard on the side facing the middle of the ring.
-                batches.For(mats.Metal).AddBox(p + n * (s.y + 0.2f), rot,
+                batches.For(mats.Metal).AddBox(p + n * (s.y - 0.3f), rot,
                     new Vector3(s.x + 0.5f, 0.4f, s.z + 0.5f), 2f, true);
                 if (Chance(0.6))
                 {

@@ -99,6 +99,9 @@ namespace ZalveZo
             var em = ps.emission;
             em.rateOverTime = 0f;
             float collapseLen = Range(3.5f, 7f);
+            // The loop lasts one collapseLen cycle, so a burst offset past the default 5 s still
+            // fires.
+            main.duration = collapseLen;
             // There is one burst per collapseLen cycle, with a random start offset inside the
             // cycle so neighbouring surf spots don't break in sync. The count scales with
             // strength, so strength 1.5 emits 60 to 105 particles. Large strengths overflow the

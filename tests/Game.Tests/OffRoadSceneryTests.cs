@@ -41,6 +41,10 @@ namespace ZalveZo.Tests
                 if (terrain)
                 {
                     Assert.Contains(root.GetComponentsInChildren<MeshCollider>(), c => c.name.StartsWith("Terrain_"));
+                    // A near chunk's fine grid spans its 256 m square and no more, so it meets its neighbours' edges.
+                    foreach (var c in root.GetComponentsInChildren<MeshCollider>())
+                        if (c.name.StartsWith("Terrain_"))
+                            Assert.True(c.sharedMesh.bounds.size.x < 256.01f && c.sharedMesh.bounds.size.z < 256.01f, c.name);
                     // Along the course, the ground under the road's centre is solid just below it.
                     for (float d = 0; d < track.Length; d += 400)
                     {
@@ -114,7 +118,54 @@ namespace ZalveZo.Tests
         }
 
         [Fact]
-        public void BayouBogPlanksStayOffTheRoad()
+        public void ZenithRingHubLightReachesTheFloorAndBlockCapsSitOnTheirRoofs()
+        {
+            var world = Build(Tracks.ZenithRing, (s, m, p) => new RingBuilder(s, m, p, Tracks.ZenithRing).Build, out _);
+            var axis = new Vector3(0f, 500f, 0f);
+            // The key light on the axis reaches the floor, 500.6 m out, even at the end walls 240 m along.
+            var key = Array.Find(world.Find("Ring/Lights").GetComponentsInChildren<Light>(), l => l.transform.position == axis);
+            Assert.True(key.range >= new Vector2(240f, 500.6f).magnitude);
+            // The blocks are the facade batch's boxes of 24 corners, their caps the first boxes of the metal one.
+            var blocks = world.Find("Ring/Ring_Facade").GetComponent<MeshFilter>().sharedMesh.vertices;
+            var metal = world.Find("Ring/Ring_Metal").GetComponent<MeshFilter>().sharedMesh.vertices;
+            Assert.True(blocks.Length >= 24 * 100);
+            for (int k = 0; k < blocks.Length; k += 24)
+            {
+                var centre = Vector3.zero;
+                for (int v = k; v < k + 24; v++) centre += blocks[v] / 24f;
+                var up = new Vector3(0f, axis.y - centre.y, -centre.z).normalized;   // off the floor, toward the axis
+                float roof = float.MinValue, underside = float.MaxValue;
+                for (int v = k; v < k + 24; v++)
+                {
+                    roof = Mathf.Max(roof, Vector3.Dot(blocks[v], up));
+                    underside = Mathf.Min(underside, Vector3.Dot(metal[v], up));
+                }
+                Assert.Equal(roof, underside, 2);
+            }
+        }
+
+        [Fact]
+        public void TahoeSteamerNameShowsOnBothSidesOfItsTopDeck()
+        {
+            var mats = Materials(TrackTheme.Lake);
+            var world = new GameObject("World").transform;
+            new LakeBuilder(Tracks.TahoeShores.BuildSpline(), mats, world, Tracks.TahoeShores).Build();
+            // LakeBuilder moors it at (620, 0, 1150); its name is the only neon on its sides.
+            var steamer = new Vector3(620f, 6.7f, 1150f);
+            int letters = 0;
+            foreach (var p in world.Find("Lake/Neon_" + mats.Neon[0].name).GetComponent<MeshFilter>().sharedMesh.vertices)
+            {
+                if (Mathf.Abs(p.x - steamer.x) > 20f || Mathf.Abs(p.y - steamer.y) > 1.5f || Mathf.Abs(p.z - steamer.z) > 8f) continue;
+                var n = new Vector3(0f, 0f, Mathf.Sign(p.z - steamer.z));
+                // Seen from 2 m off its side, nothing solid stands in front of a letter.
+                Assert.False(Physics.Raycast(p + n * 2f, -n, 1.98f), $"letter corner at {p}");
+                letters++;
+            }
+            Assert.True(letters >= 2 * 10 * 4);   // TAHOE QUEEN: ten letters a side
+        }
+
+        [Fact]
+        public void BayouBogPlanksStayOffTheRoadAndShacksStandOnStilts()
         {
             var world = Build(Tracks.BayouBog, (s, m, p) => new BayouBuilder(s, m, p, Tracks.BayouBog).Build, out var track);
             // Bleachers, boardwalks and shacks all stand beside the road, none across it.
@@ -123,6 +174,16 @@ namespace ZalveZo.Tests
                 var f = track[track.ClosestIndex(v)];
                 Assert.True(Mathf.Abs(Vector3.Dot(v - f.Position, f.Right)) > f.HalfWidth, $"plank at {v}");
             }
+            // A stilt's foot, a metre under the -0.4 m water, has its top straight above it, under the floor.
+            var bark = world.Find("Bayou/Bayou_CypressBark").GetComponent<MeshFilter>().sharedMesh.vertices;
+            int feet = 0;
+            foreach (var v in bark)
+                if (v.y < -1.3f)
+                {
+                    Assert.Contains(bark, u => u.y > 1f && new Vector2(u.x - v.x, u.z - v.z).magnitude < 0.01f);
+                    feet++;
+                }
+            Assert.True(feet > 0);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -30,7 +31,7 @@ namespace ZalveZo.Tests
         }
 
         [Fact]
-        public void LibertyLoopFlagsHangOverTheSidewalkClearOfTheRoad()
+        public void LibertyLoopFlagsHangOverTheSidewalkClearOfTheRoadAndTheGridPolesStandOnIt()
         {
             var track = Tracks.LibertyLoop.BuildSpline();
             var mats = Materials(TrackTheme.City);
@@ -50,6 +51,47 @@ namespace ZalveZo.Tests
             // FlagBuilder hangs a cloth on each of them, besides its own poles.
             FlagBuilder.Build(track, mats, world, city.FlagMounts);
             Assert.True(world.Find("Flags").GetComponentsInChildren<FlagCloth>().Length > city.FlagMounts.Count);
+
+            // Off the streets only the grid's two tall poles stand, from the road's level up.
+            var grid = new GameObject("Grid").transform;
+            FlagBuilder.Build(track, mats, grid, new List<FlagMount>(), false);
+            var poles = grid.Find("Flags/FlagPoles").GetComponent<MeshFilter>().sharedMesh.bounds;
+            float road = track.FrameAt(0f).Position.y;
+            Assert.InRange(poles.min.y, road - 1f, road + 0.5f);
+            Assert.True(poles.max.y > road + 9f);
+        }
+
+        [Fact]
+        public void PacificBlueTownSignsHangInFrontOfTheirWalls()
+        {
+            var world = new GameObject("World").transform;
+            new CoastBuilder(Tracks.PacificBlue.BuildSpline(), Materials(TrackTheme.Coast), world, Tracks.PacificBlue.Seed).Build();
+            var corners = world.Find("Coast/Coast_Facade").GetComponent<MeshFilter>().sharedMesh.vertices;
+            Vector3 Mean(Vector3[] points, int first, int count)
+            {
+                var sum = Vector3.zero;
+                for (int v = first; v < first + count; v++) sum += points[v];
+                return sum / count;
+            }
+            // Inside a building's box: behind each of its six faces (four corners each, in a box's 24).
+            bool Inside(Vector3 p, int box)
+            {
+                var centre = Mean(corners, box, 24);
+                for (int face = box; face < box + 24; face += 4)
+                {
+                    var middle = Mean(corners, face, 4);
+                    if (Vector3.Dot(p - middle, middle - centre) >= 0f) return false;
+                }
+                return true;
+            }
+            var backings = world.Find("Coast/Neon_SignBacking").GetComponent<MeshFilter>().sharedMesh.vertices;
+            Assert.True(backings.Length >= 24 * 5);
+            for (int k = 0; k < backings.Length; k += 24)
+            {
+                var centre = Mean(backings, k, 24);
+                for (int box = 0; box < corners.Length; box += 24)
+                    Assert.False(Inside(centre, box), $"sign at {centre} inside a building");
+            }
         }
     }
 }

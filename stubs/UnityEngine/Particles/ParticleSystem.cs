@@ -40,6 +40,7 @@ namespace UnityEngine
         // A new system plays at once, as with Unity's default playOnAwake.
         bool playing = true;
         ParticleSystemSimulationSpace space;
+        float length = 5f;
         MinMaxCurve lifetime = 5f, speed = 5f, size = 1f, spin = 0f, gravity = 0f, rate = 10f, sizeCurve = 1f;
         MinMaxGradient tint = Color.white, fade = Color.white;
         int maxCount = 1000;
@@ -74,6 +75,7 @@ namespace UnityEngine
             readonly ParticleSystem ps;
             internal MainModule(ParticleSystem ps) => this.ps = ps;
 
+            public float duration { get => ps.length; set => ps.length = value; }
             public ParticleSystemSimulationSpace simulationSpace { get => ps.space; set => ps.space = value; }
             public MinMaxCurve startLifetime { get => ps.lifetime; set => ps.lifetime = value; }
             public MinMaxCurve startSpeed { get => ps.speed; set => ps.speed = value; }
