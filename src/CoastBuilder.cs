@@ -585,7 +585,6 @@ namespace ZalveZo
 
         void PlaceTownBuilding(TrackFrame f, int side, float frontage, float depth, float height)
         {
-            Vector3 alongTrack = Flat(f.Forward);
             Vector3 inland = Flat(f.Right) * side;
             float setback = Range(4f, 9f);
             Vector3 edge = f.Position + f.Right * (side * f.HalfWidth);
