@@ -11,10 +11,13 @@ namespace ZalveZo.Tests
     /// <summary>What the player keeps between runs, the settings, and the store: as the game calls them.</summary>
     public class CareerTests : EngineTest
     {
+        /// <summary>Progress (the rivals' wins with it) is a static that outlives other tests: read it from this
+        /// test's own folder, as the launches do.</summary>
         public CareerTests()
         {
             DevArgs.All = new string[0];
             TitleScreen.QuickRestart = false;
+            Reload();
         }
 
         /// <summary>The settings outlive the scene: put back the game's own for the tests after these.</summary>
