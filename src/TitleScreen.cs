@@ -54,7 +54,7 @@ namespace ZalveZo
         float fade = 1f;
         float browseSettle = -1f;    // seconds left before a highlighted track is actually loaded; negative when none pending
         float lockedAt = -10f;       // when a pick of a track you cannot have last failed, to flash its line
-        static TitleScreen.Item? focusItem;
+        static Item? focusItem;
 
         RaceManager race;
         ChaseCamera chase;
@@ -178,7 +178,6 @@ namespace ZalveZo
                 {
                     seconds = ReadIdleSeconds();
                     idleSeconds = seconds;
-                    return seconds.Value;
                 }
                 return seconds.Value;
             }
@@ -575,15 +574,15 @@ namespace ZalveZo
 
             for (var i = 0; i < IntroDrops; i++)
             {
-                var long_ = UnityEngine.Random.value < 0.15f;
+                var isLong = UnityEngine.Random.value < 0.15f;
                 // About 15 percent of drops are long, falling faster at 2600 to 3200 units per
                 // second and drawn wider.
-                var length = long_ ? UnityEngine.Random.Range(90f, 160f) : UnityEngine.Random.Range(30f, 90f);
+                var length = isLong ? UnityEngine.Random.Range(90f, 160f) : UnityEngine.Random.Range(30f, 90f);
                 // y starts anywhere from one drop length above the page down to its bottom, so the
                 // screen fills at once rather than as one wave.
                 drops[i] = new Vector4(UnityEngine.Random.value,
                     UnityEngine.Random.Range(-length, 1080f),
-                    long_ ? UnityEngine.Random.Range(2600f, 3200f) : UnityEngine.Random.Range(1300f, 2200f),
+                    isLong ? UnityEngine.Random.Range(2600f, 3200f) : UnityEngine.Random.Range(1300f, 2200f),
                     length);
 
                 var roll = UnityEngine.Random.value;
@@ -592,7 +591,7 @@ namespace ZalveZo
                     : roll < 0.8f ? NeonTheme.BrandPink
                     : NeonTheme.BrandCyan;
                 // Pale drops are fainter, and short drops are 70 percent as bright as long ones.
-                colour.a = (roll < 0.34f ? 0.3f : 0.5f) * (long_ ? 1f : 0.7f);
+                colour.a = (roll < 0.34f ? 0.3f : 0.5f) * (isLong ? 1f : 0.7f);
                 dropColour[i] = colour;
             }
         }
@@ -848,7 +847,7 @@ namespace ZalveZo
                 var col = NeonTheme.PrimaryFor(showing.Theme);
                 NeonGui.Glow(new Rect(0f, 440f, w, 120f), showing.Name,
                     NeonGui.Derive(title, 84, TextAnchor.MiddleCenter), new Color(col.r, col.g, col.b, hole));
-                NeonGui.Text(new Rect(0f, 560f, w, TileHeight), showing.Location,
+                NeonGui.Text(new Rect(0f, 560f, w, 40f), showing.Location,
                     NeonGui.Derive(subtitle, 24, TextAnchor.MiddleCenter), new Color(Dim.r, Dim.g, Dim.b, hole * Dim.a));
             }
         }
@@ -928,15 +927,15 @@ namespace ZalveZo
                 var name = Tracks.SetName(set);
                 var width = item.CalcSize(new GUIContent(name)).x;
                 var cell = new Rect(x, r.y, width + 4f, r.height);
-                var onThe = set == Browsed.Set;
+                var isBrowsed = set == Browsed.Set;
 
-                if (onThe)
+                if (isBrowsed)
                 {
                     var col = NeonTheme.PrimaryFor(Tracks.InSet(set)[0].Theme);   // the championship's own theme
                     NeonGui.Glow(cell, name, item, col);
                     NeonGui.Box(new Rect(x, r.y + 52f, width, 3f), new Color(col.r, col.g, col.b, sel ? 0.9f : 0.5f));
                 }
-                else NeonGui.Text(cell, name, item, new Color(Dim.r, Dim.g, Dim.b, sel ? 0.6f : ShotDip));
+                else NeonGui.Text(cell, name, item, new Color(Dim.r, Dim.g, Dim.b, sel ? 0.6f : 0.35f));
 
                 x += width + SeriesGap;
             }
@@ -1103,7 +1102,7 @@ namespace ZalveZo
             GUI.color = Color.white;    // the sign marks its own reveal rather than fading
             DrawSign(x);
             GUI.color = col;
-            NeonGui.Text(new Rect(x + 6f, 300f, 1000f, TileHeight), Browsed.Tagline, subtitle, Dim);
+            NeonGui.Text(new Rect(x + 6f, 300f, 1000f, 40f), Browsed.Tagline, subtitle, Dim);
 
             var locked = !Progression.IsUnlocked(Browsed);
             var demoLocked = Progression.NeedsFullGame(Browsed);
@@ -1115,7 +1114,7 @@ namespace ZalveZo
             var labelStyle = NeonGui.Derive(subtitle, 20);
             labelStyle.font = NeonGui.Display;
             // Labelled rows start 28 units past the CHAMPIONSHIP label, the widest label.
-            var seriesGap = x + labelStyle.CalcSize(new GUIContent("CHAMPIONSHIP")).x + 28f;
+            var contentX = x + labelStyle.CalcSize(new GUIContent("CHAMPIONSHIP")).x + 28f;
             for (var i = 0; i < items.Length; i++)
             {
                 var line = items[i];
@@ -1138,7 +1137,7 @@ namespace ZalveZo
                 };
 
                 var main = new Rect(x, y, 600f, 58f);
-                var cell = label == null ? main : new Rect(seriesGap, y, 900f, 58f);
+                var cell = label == null ? main : new Rect(contentX, y, 900f, 58f);
                 var onRow = selected == i;
                 var firstRow = i == 0;      // the top row glows in the accent colour
 
@@ -1149,13 +1148,13 @@ namespace ZalveZo
                     switch (line)
                     {
                         case Item.Extras:
-                            width = ExtrasWidth() + TileHeight;
+                            width = ExtrasWidth() + 40f;
                             break;
                         case Item.Series:
-                            width = seriesGap - x + SeriesWidth() + TileHeight;
+                            width = contentX - x + SeriesWidth() + 40f;
                             break;
                         default:
-                            width = label == null ? 560f : seriesGap - x + item.CalcSize(new GUIContent(text)).x + TileHeight;
+                            width = label == null ? 560f : contentX - x + item.CalcSize(new GUIContent(text)).x + 40f;
                             break;
                     }
                     NeonGui.Box(new Rect(main.x - 30f, main.y + 6f, 8f, 46f), new Color(Cyan.r, Cyan.g, Cyan.b, flash));
@@ -1173,7 +1172,7 @@ namespace ZalveZo
                 y += 60f;
                 if (line == Item.Track)
                 {
-                    DrawTrackStrip(seriesGap, y - 6f, rowSelected: onRow);
+                    DrawTrackStrip(contentX, y - 6f, rowSelected: onRow);
                     y += 50f;
                 }
 
@@ -1187,10 +1186,10 @@ namespace ZalveZo
                 if (line == Item.Track && locked)
                 {
                     // A failed pick makes the line flash fast for a moment.
-                    var fail = Time.unscaledTime - lockedAt < IntroRevealTime;
+                    var fail = Time.unscaledTime - lockedAt < 1.5f;
                     var shout = fail ? 0.6f + 0.4f * Mathf.Sin(Time.unscaledTime * 14f) : 0.9f;
                     var shoutColour = demoLocked ? NeonTheme.BrandPink : Magenta;
-                    NeonGui.Text(new Rect(seriesGap + 4f, y - 14f, 900f, 26f),
+                    NeonGui.Text(new Rect(contentX + 4f, y - 14f, 900f, 26f),
                         demoLocked ? "FULL GAME ONLY  ·  THE DEMO RACES EACH CHAMPIONSHIP'S FIRST TRACK"
                                    : $"FINISH IN THE TOP {Browsed.QualifyingPlaces} AT {Browsed.UnlockedBy.Name} TO QUALIFY",
                         small, new Color(shoutColour.r, shoutColour.g, shoutColour.b, shout));
