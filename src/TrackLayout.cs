@@ -9,7 +9,7 @@ namespace ZalveZo
     /// </summary>
     public static class TrackLayout
     {
-        // ── SECTION A · LIBERTY LOOP ────────────────────────────────────────────────
+        // ── LIBERTY LOOP ────────────────────────────────────────────────────────────
         private const float AvenueWidth = 26f;
         /// <summary>
         /// Alley nodes drop from the 26-wide avenue to this width. Where two widths meet, the road
@@ -63,7 +63,7 @@ namespace ZalveZo
             (180f, 0f), (560f, -0.4f), (1180f, 0.3f), (1500f, 0f), (1900f, -0.3f), (2500f, 0.35f), (2950f, 0f),
         };
 
-        // ── SECTION B · PACIFIC BLUE ────────────────────────────────────────────────
+        // ── PACIFIC BLUE ────────────────────────────────────────────────────────────
         private const float TownWidth = 22f;
         /// <summary>
         /// Highway sections use this width, with narrower stretches of 15 and 14 where the course
@@ -151,7 +151,7 @@ namespace ZalveZo
             (250f, 0f), (650f, -0.3f), (1700f, 0f), (2080f, 0.3f), (2900f, 0f), (4660f, 0f), (5500f, -0.3f), (6600f, 0f), (6880f, 0.3f),
         };
 
-        // ── SECTION C · OCEAN DRIVE ─────────────────────────────────────────────────
+        // ── OCEAN DRIVE ─────────────────────────────────────────────────────────────
         private const float BoulevardWidth = 24f;
         /// <summary>
         /// This width is shared by the causeway and the bridge nodes, so the road keeps the same
@@ -215,7 +215,7 @@ namespace ZalveZo
             (300f, 0f), (900f, 0.3f), (1500f, 0f), (2000f, -0.3f), (2400f, 0.3f), (3300f, 0f), (4400f, 0f), (5000f, -0.3f), (5600f, 0.3f),
         };
 
-        // ── SECTION D · BOURBON STREET ──────────────────────────────────────────────
+        // ── BOURBON STREET ──────────────────────────────────────────────────────────
         private const float CanalWidth = 26f;
         /// <summary>
         /// Quarter nodes use the Alley zone at this narrow width, between the wider canal avenue
@@ -266,7 +266,7 @@ namespace ZalveZo
             (150f, 0f), (700f, -0.3f), (1100f, 0.3f), (1600f, 0f), (2100f, 0f), (2400f, -0.3f),
         };
 
-        // ── SECTION E · THE STRIP ───────────────────────────────────────────────────
+        // ── THE STRIP ───────────────────────────────────────────────────────────────
         private const float StripWidth = 30f;
         /// <summary>
         /// One mile in metres. The strip's 2414.016 node equals 1.5 × 1609.344. The literal is
@@ -294,7 +294,7 @@ namespace ZalveZo
         /// </summary>
         public static readonly (float, float)[] TheStripBoostPads = new (float, float)[0];
 
-        // ── SECTION F · CANYON RAPIDS ───────────────────────────────────────────────
+        // ── CANYON RAPIDS ───────────────────────────────────────────────────────────
         public static readonly IReadOnlyList<TrackNode> CanyonRapids = new List<TrackNode>
         {
             new TrackNode(0f, 60.5f, 129f, 30f, TrackZone.River, 0f),
@@ -350,7 +350,7 @@ namespace ZalveZo
             (250f, 0f), (1150f, -0.3f), (2600f, 0.3f), (3300f, 0f), (4500f, 0f), (5700f, -0.3f), (6750f, 0f),
         };
 
-        // ── SECTION G · KNIFE EDGE ──────────────────────────────────────────────────
+        // ── KNIFE EDGE ──────────────────────────────────────────────────────────────
         private const float KnifeEdgeWidth = 16f;
 
         /// <summary>
@@ -415,7 +415,7 @@ namespace ZalveZo
         /// </summary>
         public static readonly float[] KnifeEdgeJumps = { 500f, 2050f, 4040f };
 
-        // ── SECTION H · POWDER RUN ──────────────────────────────────────────────────
+        // ── POWDER RUN ──────────────────────────────────────────────────────────────
         public static readonly IReadOnlyList<TrackNode> PowderRun = new List<TrackNode>
         {
             new TrackNode(0f, 900f, 129f, 36f, TrackZone.Piste, 0f),
@@ -476,7 +476,7 @@ namespace ZalveZo
         /// </summary>
         public static readonly float[] PowderRunJumps = { 2300f, 4300f, 6300f };
 
-        // ── SECTION I · TAHOE SHORES ────────────────────────────────────────────────
+        // ── TAHOE SHORES ────────────────────────────────────────────────────────────
         public static readonly IReadOnlyList<TrackNode> TahoeShores = new List<TrackNode>
         {
             new TrackNode(0f, 3f, 0f, 22f, TrackZone.Shore, 0f),
@@ -506,7 +506,7 @@ namespace ZalveZo
             (120f, 0f), (700f, -0.3f), (1200f, 0.3f), (1900f, 0f), (2500f, -0.3f),
         };
 
-        // ── SECTION J · BAYOU BOG ───────────────────────────────────────────────────
+        // ── BAYOU BOG ───────────────────────────────────────────────────────────────
         private const float BogWidth = 30f;
 
         /// <summary>
@@ -529,7 +529,7 @@ namespace ZalveZo
         /// </summary>
         public static readonly (float, float)[] BayouBogBoostPads = new (float, float)[0];
 
-        // ── SECTION K · KRAKEN MARE ─────────────────────────────────────────────────
+        // ── KRAKEN MARE ─────────────────────────────────────────────────────────────
         public static readonly IReadOnlyList<TrackNode> KrakenMare = new List<TrackNode>
         {
             new TrackNode(0f, 16f, 150f, 28f, TrackZone.Dune, 0f),
@@ -577,7 +577,7 @@ namespace ZalveZo
             (300f, 0f), (1300f, 0.3f), (2500f, -0.3f), (3600f, 0f), (4800f, 0.3f), (6100f, 0f),
         };
 
-        // ── SECTION L · TRANQUILITY BASE ────────────────────────────────────────────
+        // ── TRANQUILITY BASE ────────────────────────────────────────────────────────
         public static readonly IReadOnlyList<TrackNode> Tranquility = new List<TrackNode>
         {
             new TrackNode(0f, 3f, 0f, 26f, TrackZone.Regolith, 0f),
@@ -631,7 +631,7 @@ namespace ZalveZo
             (80f, 0f), (900f, 0.3f), (1500f, 0f), (2500f, -0.3f),
         };
 
-        // ── SECTION M · VALLES MARINERIS ────────────────────────────────────────────
+        // ── VALLES MARINERIS ────────────────────────────────────────────────────────
         public static readonly IReadOnlyList<TrackNode> VallesMarineris = new List<TrackNode>
         {
             new TrackNode(-150f, 56.7f, 0f, 26f, TrackZone.Dust, 0f),
@@ -679,7 +679,7 @@ namespace ZalveZo
             (300f, 0f), (1200f, -0.3f), (2400f, 0.3f), (4000f, 0f), (5200f, -0.3f), (6300f, 0f),
         };
 
-        // ── SECTION N · ZENITH RING ─────────────────────────────────────────────────
+        // ── ZENITH RING ─────────────────────────────────────────────────────────────
         public static readonly IReadOnlyList<TrackNode> ZenithRing = new List<TrackNode>
         {
             new TrackNode(14.1f, 0f, 0f, BoulevardWidth, TrackZone.Deck, 0f),
@@ -740,7 +740,7 @@ namespace ZalveZo
             (150f, 0f), (700f, 0.3f), (1600f, 0f), (2600f, -0.3f),
         };
 
-        // ── SECTION O · THE BELT ────────────────────────────────────────────────────
+        // ── THE BELT ────────────────────────────────────────────────────────────────
         private const float CausewayDeck = 30f;
 
         /// <summary>
