@@ -221,15 +221,15 @@ namespace ZalveZo
             y += 74f;
 
             // unlock
-            int wins = Mathf.Min(h2h.Wins, 5);
-            if (wins >= 5)
+            int wins = Mathf.Min(h2h.Wins, Rivalry.ColoursAt);
+            if (wins >= Rivalry.ColoursAt)
                 NeonGui.Glow(new Rect(x, y, w, 30), $"{d.Name.ToUpperInvariant()}'S PAINT AND GLOW ARE YOURS IN THE GARAGE",
                              NeonGui.Derive(label, 19), c);
             else
             {
-                NeonGui.Text(new Rect(x, y, w, 26), $"BEAT {d.Name.ToUpperInvariant()} {5} TIMES TO EARN THEIR COLOURS FOR YOUR GARAGE", label, Dim);
+                NeonGui.Text(new Rect(x, y, w, 26), $"BEAT {d.Name.ToUpperInvariant()} {Rivalry.ColoursAt} TIMES TO EARN THEIR COLOURS FOR YOUR GARAGE", label, Dim);
                 y += 30f;
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < Rivalry.ColoursAt; i++)
                     NeonGui.Box(new Rect(x + i * 52f, y, 44, 12), i < wins ? c : new Color(1, 1, 1, 0.1f));
             }
 

@@ -16,7 +16,7 @@ namespace ZalveZo
     public static class Rivalry
     {
         /// <summary>
-        /// This class never reads it.
+        /// Wins over a driver that earn their paint and glow for the garage.
         /// </summary>
         public const int ColoursAt = 5;
         /// <summary>How many times someone has to beat you before they can be your nemesis</summary>
@@ -58,10 +58,10 @@ namespace ZalveZo
                 if (r.IsPlayer) continue;
                 // Only real drivers - a generic car has no name worth keeping a score against
                 if (Drivers.For(r.Craft.DisplayName) == null) continue;
-                var me = For(r.Craft.DisplayName);
+                var rivalRecord = For(r.Craft.DisplayName);
                 // The player's lower position number means a win for the player, and those are
                 // saved as the rival's Wins; any other result counts as a Loss.
-                if (mine < r.Position) me.Wins++; else me.Losses++;
+                if (mine < r.Position) rivalRecord.Wins++; else rivalRecord.Losses++;
             }
             // Saves even when no rivals were scored.
             Progress.Save();
