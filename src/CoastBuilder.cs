@@ -173,7 +173,7 @@ namespace ZalveZo
             float d = (x - p.x) * r.x + (z - p.y) * r.y;    // signed lateral, + = east
             float hw = f.HalfWidth;
             float ad = Mathf.Abs(d) - hw - Shoulder;         // lateral distance past the shoulder
-            float dy = UnityEngine.Mathf.PerlinNoise(x * 0.0035f + 17f, z * 0.0035f + 5f);    // 0..1, low frequency
+            float lowNoise = Mathf.PerlinNoise(x * 0.0035f + 17f, z * 0.0035f + 5f);    // 0..1, low frequency
             // The jitter is scaled by Min(ad × 0.3, cap) on both sides. That makes it 0 at the
             // shoulder, so the terrain meets the road floor without a step.
             float fine = Mathf.PerlinNoise(x * 0.03f + 3f, z * 0.03f + 9f) - 0.5f;            // ±0.5 field jitter
@@ -188,37 +188,37 @@ namespace ZalveZo
             else if (d < 0f)
             {
                 float below = f.Position.y - tilt * hw - 0.6f;
-                float a1 = 3f + 9f * dy;                     // 3–12 m near-vertical cliff climb
-                // The climb rises at a slope of 1.5 until it reaches a1, which happens at ad = a1
-                // / 1.5. For example, with dy = 0.5, a1 is 7.5 m and it is reached 5 m past the
+                float climb = 3f + 9f * lowNoise;                     // 3–12 m near-vertical cliff climb
+                // The climb rises at a slope of 1.5 until it reaches its height, at ad = climb /
+                // 1.5. For example, with lowNoise = 0.5, climb is 7.5 m and it is reached 5 m past the
                 // shoulder.
-                float o2 = Mathf.Min(ad * 1.5f, a1);
-                // anchored at the climb's end (a1/1.5)
-                float h2 = Mathf.Max(0f, ad - a1 / 1.5f);
-                // h2 starts at 0 where the climb ends, so the exponential headland continues the
+                float cliff = Mathf.Min(ad * 1.5f, climb);
+                // anchored at the climb's end (climb/1.5)
+                float pastClimb = Mathf.Max(0f, ad - climb / 1.5f);
+                // pastClimb starts at 0 where the climb ends, so the exponential headland continues the
                 // cliff with no kink in height. It tends toward its full height over a few hundred
                 // meters.
-                float o3 = (110f + 170f * dy) * (1f - Mathf.Exp(-h2 / 180f));      // 110–280 m headland
-                float remote = Mathf.Min(ad, 140f) * 0.04f + (80f + 100f * dy) * (1f - Mathf.Exp(-Mathf.Max(0f, ad - 140f) / 200f));
+                float headland = (110f + 170f * lowNoise) * (1f - Mathf.Exp(-pastClimb / 180f));      // 110–280 m headland
+                float remote = Mathf.Min(ad, 140f) * 0.04f + (80f + 100f * lowNoise) * (1f - Mathf.Exp(-Mathf.Max(0f, ad - 140f) / 200f));
                 // In a town, the cliff blends into the remote profile: a gentle 4% grade for the
                 // first 140 m, then a rise that saturates between 80 and 180 m.
-                h = below + Mathf.Lerp(o2 + o3, remote, townWeight[i])
+                h = below + Mathf.Lerp(cliff + headland, remote, townWeight[i])
                     + fine * Mathf.Min(ad * 0.3f, 6f);
             }
             else
             {
                 float above = f.Position.y + tilt * hw - 0.6f;
-                float s = 1.5f + 5f * dy;                    // 1.5–6.5 m sand ramp
+                float s = 1.5f + 5f * lowNoise;                    // 1.5–6.5 m sand ramp
                 // Both branches equal s × 0.25 at ad = s, so the ramp and the drop join. For
-                // example, with dy = 0.5, the ramp is 4 m long and falls 1 m, then drops 2.55 m
+                // example, with lowNoise = 0.5, the ramp is 4 m long and falls 1 m, then drops 2.55 m
                 // for every meter.
-                float o2 = ad < s ? ad * 0.25f : s * 0.25f + (ad - s) * (1.8f + 1.5f * dy);      // ramp at 25%, then the drop
+                float drop = ad < s ? ad * 0.25f : s * 0.25f + (ad - s) * (1.8f + 1.5f * lowNoise);      // ramp at 25%, then the drop
                 float carved = ad * 0.1f;                    // engineered town ground
-                h = above - Mathf.Lerp(o2, carved, townWeight[i])
+                h = above - Mathf.Lerp(drop, carved, townWeight[i])
                     + fine * Mathf.Min(ad * 0.3f, 4f);
                 // The clamp is applied after the town blend, so town ground also never goes below
                 // the seabed, which lies between -14 and -10 m.
-                h = Mathf.Max(h, SeaFloor + 4f * dy);        // seabed floor
+                h = Mathf.Max(h, SeaFloor + 4f * lowNoise);        // seabed floor
             }
             float bw = bridgeWeight[i];
             if (bw > 0f)
@@ -296,26 +296,26 @@ namespace ZalveZo
                 }
             if (!anyAbove) return 0;                // fully Underwater: sea plane covers it
 
-            Vector3 P(int go, int ig) => new Vector3(x0 + go * cell, hg(go, ig), z0 + ig * cell);
+            Vector3 P(int i, int j) => new Vector3(x0 + i * cell, hg(i, j), z0 + j * cell);
             // central-difference normal from the neighbouring heights
-            Vector3 N(int go, int ig)
-                => new Vector3(hg(go - 1, ig) - hg(go + 1, ig), 2f * cell, hg(go, ig - 1) - hg(go, ig + 1)).normalized;
+            Vector3 N(int i, int j)
+                => new Vector3(hg(i - 1, j) - hg(i + 1, j), 2f * cell, hg(i, j - 1) - hg(i, j + 1)).normalized;
 
-            var mat = new MeshBuilder();
-            var rockMat = new MeshBuilder();
+            var scrubMesh = new MeshBuilder();
+            var rockMesh = new MeshBuilder();
             // Each material keeps its own vertex map. A vertex on a rock/scrub border is added
             // once to each mesh, and each copy gets a matching normal.
             var rMap = new int[(n + 1) * (n + 1)];
             var sMap = new int[(n + 1) * (n + 1)];
             for (int k = 0; k < rMap.Length; k++) rMap[k] = sMap[k] = -1;
-            int Vert(MeshBuilder mb, int[] map, int ms, int mx)
+            int Vert(MeshBuilder mb, int[] map, int i, int j)
             {
-                int k = mx * (n + 1) + ms;
+                int k = j * (n + 1) + i;
                 if (map[k] >= 0) return map[k];
                 map[k] = mb.Vertices.Count;
-                Vector3 p = P(ms, mx);
+                Vector3 p = P(i, j);
                 mb.Vertices.Add(p);
-                mb.Normals.Add(N(ms, mx));
+                mb.Normals.Add(N(i, j));
                 mb.UVs.Add(new Vector2(p.x, p.z) / 16f);        // 16 m per repeat (scrub/rock)
                 return map[k];
             }
@@ -327,15 +327,15 @@ namespace ZalveZo
                     // that cross the waterline stay, so the shore has no holes.
                     if (y00 < Underwater && y10 < Underwater && y11 < Underwater && y01 < Underwater) continue;
                     // A cell is rock when its averaged normal is steeper than about 39° from
-                    // vertical, or when any corner lies below Shoulder height.
+                    // vertical, or when any corner lies below 2.5 m.
                     bool isRock = (N(i, j) + N(i + 1, j) + N(i + 1, j + 1) + N(i, j + 1)).normalized.y < 0.78f
-                        || Mathf.Min(Mathf.Min(y00, y10), Mathf.Min(y11, y01)) < Shoulder;     // steep or low cells are rock
-                    MeshBuilder mb = isRock ? rockMat : mat;
-                    int[] rmap = isRock ? rMap : sMap;
-                    int a = Vert(mb, rmap, i, j), b = Vert(mb, rmap, i + 1, j), c = Vert(mb, rmap, i + 1, j + 1), dd = Vert(mb, rmap, i, j + 1);
-                    // The a-dd-c and a-c-b winding gives upward-facing triangles for +X/+Z grid
+                        || Mathf.Min(Mathf.Min(y00, y10), Mathf.Min(y11, y01)) < 2.5f;     // steep or low cells are rock
+                    MeshBuilder mb = isRock ? rockMesh : scrubMesh;
+                    int[] map = isRock ? rMap : sMap;
+                    int a = Vert(mb, map, i, j), b = Vert(mb, map, i + 1, j), c = Vert(mb, map, i + 1, j + 1), d = Vert(mb, map, i, j + 1);
+                    // The a-d-c and a-c-b winding gives upward-facing triangles for +X/+Z grid
                     // order under Unity's clockwise front-face rule.
-                    mb.Triangles.Add(a); mb.Triangles.Add(dd); mb.Triangles.Add(c);
+                    mb.Triangles.Add(a); mb.Triangles.Add(d); mb.Triangles.Add(c);
                     mb.Triangles.Add(a); mb.Triangles.Add(c); mb.Triangles.Add(b);
                 }
             // skirts on the chunk edges so the chunk edge never shows over a dip
@@ -343,14 +343,14 @@ namespace ZalveZo
             {
                 // The four edge orders keep each pair of skirt quads aligned with its edge. The
                 // skirt is double-sided anyway, so either face shows.
-                AddSkirt(rockMat, P(i, 0), P(i + 1, 0));
-                AddSkirt(rockMat, P(i + 1, n), P(i, n));
-                AddSkirt(rockMat, P(0, i + 1), P(0, i));
-                AddSkirt(rockMat, P(n, i), P(n, i + 1));
+                AddSkirt(rockMesh, P(i, 0), P(i + 1, 0));
+                AddSkirt(rockMesh, P(i + 1, n), P(i, n));
+                AddSkirt(rockMesh, P(0, i + 1), P(0, i));
+                AddSkirt(rockMesh, P(n, i), P(n, i + 1));
             }
 
-            int verts = mat.VertexCount + rockMat.VertexCount;
-            var batchList = new[] { (rockMat, rock, "Rock"), (mat, scrub, "Scrub") };
+            int verts = scrubMesh.VertexCount + rockMesh.VertexCount;
+            var batchList = new[] { (rockMesh, rock, "Rock"), (scrubMesh, scrub, "Scrub") };
             foreach (var (mb, mt, tag) in batchList)
             {
                 if (mb.Triangles.Count == 0) continue;
@@ -364,14 +364,14 @@ namespace ZalveZo
         }
 
         /// <summary>Double-sided skirt hanging 12 m below a chunk edge, skipped where the edge is underwater.</summary>
-        static void AddSkirt(MeshBuilder mat, Vector3 a, Vector3 b)
+        static void AddSkirt(MeshBuilder mb, Vector3 a, Vector3 b)
         {
             // An edge is skipped only when both ends are underwater. A partly submerged edge still
             // gets its skirt.
             if (a.y < Underwater && b.y < Underwater) return;
             Vector3 d = Vector3.down * 12f;
-            mat.AddQuad(a, a + d, b + d, b, Rect.zero);
-            mat.AddQuad(b, b + d, a + d, a, Rect.zero);
+            mb.AddQuad(a, a + d, b + d, b, Rect.zero);
+            mb.AddQuad(b, b + d, a + d, a, Rect.zero);
         }
 
         void BuildSea() => BuildSea(sea, -9000f, 3000f, -15000f, 6000f);
@@ -393,16 +393,16 @@ namespace ZalveZo
         {
             MeshBuilder concrete = batches.For(mats.Concrete);
             MeshBuilder glow = unlitBatches.For(mats.RailCyan);
-            const int w = 3;
+            const int stride = 3;
             Vector3 sample = Vector3.zero;          // mid-span pier point for the under-deck light
             for (int s = -1; s <= 1; s += 2)
             {
                 Vector3 prev = default;
                 bool first = true;
-                for (int i = i0; i <= i1 + w - 1; i += w)
+                for (int i = i0; i <= i1 + stride - 1; i += stride)
                 {
                     // Clamping to i1 makes the final step land exactly on the span end. The loop
-                    // bound of i1 + w - 1 guarantees that step happens.
+                    // bound of i1 + stride - 1 guarantees that step happens.
                     int idx = Mathf.Min(i, i1);
                     TrackFrame f = track[idx];
                     float t = (float)(idx - i0) / Mathf.Max(1, i1 - i0);
@@ -428,7 +428,7 @@ namespace ZalveZo
                     if (t > 0.45f && t < 0.55f) sample = pier;
                     // Piers stand every 15 indices from the span start, and only where there is
                     // more than 1.5 m of clearance under the deck.
-                    if ((idx - i0) % (w * 5) == 0 && deckY - bedH > 1.5f)
+                    if ((idx - i0) % (stride * 5) == 0 && deckY - bedH > 1.5f)
                     {
                         Quaternion yaw = Quaternion.LookRotation(Flat(f.Forward), Vector3.up);
                         concrete.AddBox(new Vector3(pier.x, (bedH + deckY) * 0.5f, pier.z), yaw, new Vector3(1.6f, deckY - bedH, 1.6f), 4f, false, default);
@@ -451,11 +451,11 @@ namespace ZalveZo
                 float d = Range(0f, track.Length);
                 TrackFrame f = track.FrameAt(d);
                 Vector3 right = Flat(f.Right);
-                Vector3 base_ = f.Position + right * (f.HalfWidth + Range(50f, 380f));
-                base_.y = 0f;
+                Vector3 stackBase = f.Position + right * (f.HalfWidth + Range(50f, 380f));
+                stackBase.y = 0f;
                 // A stack is placed only where the ground is below -4 m, so it always stands in
                 // open water.
-                if (GroundAt(base_) > -4f) continue;
+                if (GroundAt(stackBase) > -4f) continue;
                 float y = -10f;
                 float span = Range(10f, 45f);
                 float radius = Range(9f, 22f);
@@ -466,14 +466,14 @@ namespace ZalveZo
                     // The tiers share span + 10 equally, so stacking from -10 puts the top at span
                     // meters. The radius shrinks 15–40% for each tier.
                     float th = (span + 10f) / tiers;
-                    Vector3 c = base_ + new Vector3(Range(-1.5f, 1.5f), y + th * 0.5f, Range(-1.5f, 1.5f));
+                    Vector3 c = stackBase + new Vector3(Range(-1.5f, 1.5f), y + th * 0.5f, Range(-1.5f, 1.5f));
                     batches.For(rock).AddBox(c, yaw * Quaternion.Euler(Range(-6f, 6f), Range(-20f, 20f), Range(-6f, 6f)),
                         new Vector3(radius, th, radius * Range(0.7f, 1.2f)), 6f, true, default);
                     y += th;
                     radius *= Range(0.6f, 0.85f);
                 }
                 // The shrunk radius from the final tier sizes the foam.
-                if (Chance(0.5)) CreateSurf(base_ + Vector3.up * 0.3f, Range(0.7f, 1.2f), radius * Shoulder);
+                if (Chance(0.5)) CreateSurf(stackBase + Vector3.up * 0.3f, Range(0.7f, 1.2f), radius * 2.5f);
             }
         }
 
@@ -548,16 +548,16 @@ namespace ZalveZo
                 // A sign is dropped when its distance is beyond this track's length.
                 if (dist > track.Length) continue;
                 TrackFrame f = track.FrameAt(dist);
-                Vector3 alongTrack = (-Flat(f.Forward) + Flat(f.Right) * 0.35f).normalized;
+                Vector3 facing = (-Flat(f.Forward) + Flat(f.Right) * 0.35f).normalized;
                 const float h = 1.1f;
                 Vector3 post = f.Lateral(-(f.HalfWidth + 2f), 0f);
                 Vector3 panelPos = new Vector3(post.x, f.Position.y + 4.2f, post.z);
-                float ww = AddSignPanel(panelPos, alongTrack, text, h, rng.Next(mats.Neon.Length));
-                Vector3 alongSign = Vector3.Cross(Vector3.up, alongTrack).normalized;
+                float panelWidth = AddSignPanel(panelPos, facing, text, h, rng.Next(mats.Neon.Length));
+                Vector3 alongSign = Vector3.Cross(Vector3.up, facing).normalized;
                 float[] offsets = { -0.35f, 0.35f };
                 for (int legIndex = 0; legIndex < offsets.Length; legIndex++)
                 {
-                    Vector3 leg = panelPos + alongSign * (offsets[legIndex] * ww);
+                    Vector3 leg = panelPos + alongSign * (offsets[legIndex] * panelWidth);
                     batches.For(mats.Metal).AddBeam(new Vector3(leg.x, f.Position.y - 1f, leg.z), leg, 0.14f, Vector3.forward);
                 }
             }
@@ -600,7 +600,7 @@ namespace ZalveZo
             Material facade = mats.Facades[rng.Next(mats.Facades.Length)];
             var size = new Vector3(frontage, height + 1.5f, depth);
             batches.For(facade).AddBox(new Vector3(pos.x, baseY + size.y * 0.5f, pos.z), yaw, size, 32f, false,
-                new Vector2((float)rng.Next(8) / 8f, (float)rng.Next(8) / 8f));
+                new Vector2(rng.Next(8) / 8f, rng.Next(8) / 8f));
             batches.For(mats.Metal).AddBox(new Vector3(pos.x, baseY + size.y + 0.4f, pos.z), yaw,
                 new Vector3(frontage + 0.8f, 0.8f, depth + 0.8f), 2f, true, default);
             Vector3 mount = new Vector3(pos.x, g, pos.z) - inland * (depth * 0.5f);         // front wall, at the lower ground
@@ -646,15 +646,15 @@ namespace ZalveZo
                 new Vector3(30f, towerH + 12f, 26f), 6f, true, default);
             batches.For(rock).AddBox(pos + new Vector3(10f, (towerH - 14f) * 0.5f, -8f), yaw * Quaternion.Euler(0f, 30f, 0f),
                 new Vector3(18f, towerH + 8f, 16f), 6f, true, default);
-            CreateSurf(pos + new Vector3(SeaFloor, 0.3f, 4f), 1.5f, 20f);     // white water at the cliff edge
-            Vector3 baseS = pos + Vector3.up * towerH;
-            TracksideBuilder.AddPrism(batches.For(whitewash), baseS, 26f, 3.4f, 2.5f, 8);
-            batches.For(mats.Metal).AddBox(baseS + Vector3.up * 26.2f, Quaternion.identity, new Vector3(7f, 0.4f, 7f), 1f, true, default);
-            TracksideBuilder.AddPrism(unlitBatches.For(mats.RailCyan), baseS + Vector3.up * 26.4f, 3.2f, 2f, 2f, 8);       // lantern glow
-            TracksideBuilder.AddPrism(batches.For(mats.Metal), baseS + Vector3.up * 29.6f, 2.2f, 2.4f, 0.2f, 8);
-            batches.For(whitewash).AddBox(baseS + new Vector3(7f, Shoulder, 0f), yaw, new Vector3(8f, 5f, 6f), 2f, false, default);
-            batches.For(mats.Metal).AddBox(baseS + new Vector3(7f, 5.3f, 0f), yaw, new Vector3(9f, 0.6f, 7f), 2f, true, default);
-            Vector3 lit = baseS + Vector3.up * 28f;
+            CreateSurf(pos + new Vector3(-14f, 0.3f, 4f), 1.5f, 20f);     // white water at the cliff edge
+            Vector3 towerBase = pos + Vector3.up * towerH;
+            TracksideBuilder.AddPrism(batches.For(whitewash), towerBase, 26f, 3.4f, 2.5f, 8);
+            batches.For(mats.Metal).AddBox(towerBase + Vector3.up * 26.2f, Quaternion.identity, new Vector3(7f, 0.4f, 7f), 1f, true, default);
+            TracksideBuilder.AddPrism(unlitBatches.For(mats.RailCyan), towerBase + Vector3.up * 26.4f, 3.2f, 2f, 2f, 8);       // lantern glow
+            TracksideBuilder.AddPrism(batches.For(mats.Metal), towerBase + Vector3.up * 29.6f, 2.2f, 2.4f, 0.2f, 8);
+            batches.For(whitewash).AddBox(towerBase + new Vector3(7f, 2.5f, 0f), yaw, new Vector3(8f, 5f, 6f), 2f, false, default);
+            batches.For(mats.Metal).AddBox(towerBase + new Vector3(7f, 5.3f, 0f), yaw, new Vector3(9f, 0.6f, 7f), 2f, true, default);
+            Vector3 lit = towerBase + Vector3.up * 28f;
             CityBuilder.CreatePointLight(root, lit, WorldMaterials.BluePalette[3], 40000f, 40f, true);
             var beamGo = new GameObject("LighthouseBeam");
             beamGo.transform.SetParent(root, false);
