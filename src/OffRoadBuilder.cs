@@ -292,7 +292,7 @@ namespace ZalveZo
             var beyond = new float[stride * stride];   // HeightAt's out value, same table layout
             // Grid index (i, j) is shifted by one into the table, so -1 is a valid index.
             float Sample(int i, int j) => h[(j + 1) * stride + (i + 1)];
-            float Below(int i, int j) => beyond[(j + 1) * stride + (i + 1)];
+            float Beyond(int i, int j) => beyond[(j + 1) * stride + (i + 1)];
             Vector3 Point(int i, int j) => new Vector3(x0 + i * cell, Sample(i, j), z0 + j * cell);
             Vector3 Normal(int i, int j) => new Vector3(
                 Sample(i - 1, j) - Sample(i + 1, j), 2 * cell,
@@ -317,17 +317,17 @@ namespace ZalveZo
             if (ThreadSafeShape && stride > 16) System.Threading.Tasks.Parallel.For(0, stride, j => {
                 for (int i = 0; i < stride; ++i) {
                     float wx = x0 + (i - 1) * cell, wz = z0 + (j - 1) * cell;
-                    float bel;
-                    h[j * stride + i] = HeightAt(wx, wz, Nearest(wx, wz, candidates), out bel);
-                    beyond[j * stride + i] = bel;
+                    float past;
+                    h[j * stride + i] = HeightAt(wx, wz, Nearest(wx, wz, candidates), out past);
+                    beyond[j * stride + i] = past;
                 }
             });
             else for (int j = 0; j < stride; ++j)
                 for (int i = 0; i < stride; ++i) {
                     float wx = x0 + (i - 1) * cell, wz = z0 + (j - 1) * cell;
-                    float bel;
-                    h[j * stride + i] = HeightAt(wx, wz, Nearest(wx, wz, candidates), out bel);
-                    beyond[j * stride + i] = bel;
+                    float past;
+                    h[j * stride + i] = HeightAt(wx, wz, Nearest(wx, wz, candidates), out past);
+                    beyond[j * stride + i] = past;
                 }
 
             bool visible = false;
@@ -355,7 +355,7 @@ namespace ZalveZo
                     // The material index is clamped, so a Ground result out of range falls to the
                     // first or last material instead of throwing.
                     int mi = Mathf.Clamp(Ground(nrm, (a + b + c + d) * 0.25f,
-                        (Below(i, j) + Below(i + 1, j) + Below(i + 1, j + 1) + Below(i, j + 1)) * 0.25f), 0, grounds.Length - 1);
+                        (Beyond(i, j) + Beyond(i + 1, j) + Beyond(i + 1, j + 1) + Beyond(i, j + 1)) * 0.25f), 0, grounds.Length - 1);
                     var mb = per[mi];
                     var map = perground[mi];
                     int i0 = Shared(mb, map, i, j), i1 = Shared(mb, map, i + 1, j), i2 = Shared(mb, map, i + 1, j + 1), i3 = Shared(mb, map, i, j + 1);
@@ -385,11 +385,11 @@ namespace ZalveZo
                 }
             }
 
-            int verts2 = 0;
+            int verts = 0;
             for (int mi = 0; mi < grounds.Length; mi++)
             {
                 var mb = per[mi];
-                verts2 += mb.VertexCount;
+                verts += mb.VertexCount;
                 // A material with no triangles emits no object, yet its vertex count is still
                 // added to the total.
                 if (mb.Triangles.Count == 0) continue;
@@ -399,7 +399,7 @@ namespace ZalveZo
                 // one.
                 if (collide) g.AddComponent<MeshCollider>().sharedMesh = g.GetComponent<MeshFilter>().sharedMesh;
             }
-            return verts2;
+            return verts;
         }
 
         /// <summary>
@@ -481,9 +481,9 @@ namespace ZalveZo
             // Walls, sunk half a metre into the ground.
             batches.For(walls).AddBox(foot + Vector3.up * (size.y * .5f - .5f), rot,
                 new Vector3(size.x, size.y + 1, size.z), 4f, false, default);
-            // The roof overhangs the walls by Shoulder on each side, and the ridge stands 0.35 ×
+            // The roof overhangs the walls by 0.6 m on each side, and the ridge stands 0.35 ×
             // width above the wall top.
-            float half = size.x * .5f + Shoulder, lift = size.x * .35f;
+            float half = size.x * .5f + 0.6f, lift = size.x * .35f;
             var ridge = foot + Vector3.up * (size.y + lift);
             foreach (int s in new[] { -1, 1 })
             {
@@ -497,18 +497,18 @@ namespace ZalveZo
             }
 
             // Glow strips on the front wall, each present by chance.
-            var light = foot + facing * (size.z * .5f + .03f);
+            var front = foot + facing * (size.z * .5f + .03f);
             var taped = unlitBatches.For(mats.LaneLight);
             foreach (float s in new[] { -0.28f, 0.28f })
-                if (Chance(0.7)) taped.AddFacingQuad(light + right * (s * size.x) + Vector3.up * (size.y * .5f),
+                if (Chance(0.7)) taped.AddFacingQuad(front + right * (s * size.x) + Vector3.up * (size.y * .5f),
                     facing, Vector3.up, 1.1f, 1.2f, GlyphAtlas.Solid);
-            RequestLight(light + facing * 2 + Vector3.up * 2.6f, mats.NeonColors[3], 1800, 12);
+            RequestLight(front + facing * 2 + Vector3.up * 2.6f, mats.NeonColors[3], 1800, 12);
 
             if (sign != null)
             {
                 // Name sign above the front wall, letters sized to fit the cabin's width.
                 float letter = Mathf.Min(1.1f, size.x * 0.8f / Mathf.Max(1f, sign.Length * 0.68f));
-                AddSignPanel(light + facing * 0.2f + Vector3.up * (size.y + lift * 0.4f), facing, sign,
+                AddSignPanel(front + facing * 0.2f + Vector3.up * (size.y + lift * 0.4f), facing, sign,
                     letter, rng.Next(mats.Neon.Length));
             }
             Take(foot, Mathf.Max(size.x, size.z) * .7f);
@@ -534,13 +534,13 @@ namespace ZalveZo
                 // The sign sits 60m before the jump. A jump closer than 60m to the start asks
                 // FrameAt for a distance before it.
                 var pad = track.FrameAt(distance - 60);
-                var flat = -Flat(pad.Forward);
+                var facing = -Flat(pad.Forward);
                 foreach (int s in new[] { -1, 1 })
                 {
                     var at = pad.Lateral(s * (pad.HalfWidth + 1.5f));
-                    batches.For(mats.Metal).AddBeam(at - Vector3.up, at + Vector3.up * 7, 0.15f, flat);
+                    batches.For(mats.Metal).AddBeam(at - Vector3.up, at + Vector3.up * 7, 0.15f, facing);
                 }
-                AddSignPanel(pad.Lateral(0, 7.2f), flat, "JUMP", 1.6f, rng.Next(mats.Neon.Length));
+                AddSignPanel(pad.Lateral(0, 7.2f), facing, "JUMP", 1.6f, rng.Next(mats.Neon.Length));
             }
         }
 
