@@ -335,8 +335,8 @@ namespace ZalveZo
             GameSettings.Current.ApplyAll(false);
 
             // Viewpoint functions.
-            if (ViewShot.Requested(out var svA, out var svB, out var svOut))
-                gameObject.AddComponent<ViewShot>().Begin(cameraTarget.transform, svA, svB, svOut);
+            if (ViewShot.Requested(out var viewFrom, out var viewTo, out var viewFolder))
+                gameObject.AddComponent<ViewShot>().Begin(cameraTarget.transform, viewFrom, viewTo, viewFolder);
 
             if (AutoCapture.GarageShotRequested(out var gOut))
             {
@@ -480,9 +480,9 @@ namespace ZalveZo
             return list;
         }
 
-        UnityEngine.Rendering.Volume FindGlobalVolume()
+        Volume FindGlobalVolume()
         {
-            foreach (var v in FindObjectsByType<UnityEngine.Rendering.Volume>(FindObjectsSortMode.None))
+            foreach (var v in FindObjectsByType<Volume>(FindObjectsSortMode.None))
                 if (v.isGlobal && v != BoostVolume) return v;
             return null;
         }
