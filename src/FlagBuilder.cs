@@ -20,7 +20,7 @@ namespace ZalveZo
             var root = new GameObject("Flags").transform;
             root.SetParent(parent, false);
 
-            var batches = new MeshBuilder();
+            var poles = new MeshBuilder();
             var flags = new List<FlagMount>(facadeMounts);
 
             // Street bunting: only where there is somewhere to fly them from, and not on every block.
@@ -42,12 +42,12 @@ namespace ZalveZo
                 // left and right.
                 side = -side;
                 // Shorter poles on the skyway.
-                float craneTop = f.Zone == TrackZone.Skyway ? 6.5f : 9.5f;
+                float poleHeight = f.Zone == TrackZone.Skyway ? 6.5f : 9.5f;
                 // Placed 1.8 m beyond the road edge and sunk 0.1 m so the foot does not float.
                 Vector3 foot = f.Lateral(side * (f.HalfWidth + 1.8f), 0f) - Vector3.up * 0.1f;
-                Vector3 top = foot + Vector3.up * craneTop;
-                batches.AddBeam(foot, top, 0.14f, Vector3.forward);
-                batches.AddBox(top + Vector3.up * 0.15f, Quaternion.identity, Vector3.one * 0.3f);
+                Vector3 top = foot + Vector3.up * poleHeight;
+                poles.AddBeam(foot, top, 0.14f, Vector3.forward);
+                poles.AddBox(top + Vector3.up * 0.15f, Quaternion.identity, Vector3.one * 0.3f);
                 flags.Add(new FlagMount { Hoist = top - Vector3.up * 0.25f, Scale = 1f });
             }
 
@@ -60,12 +60,12 @@ namespace ZalveZo
                 // each side.
                 Vector3 foot = grid.Lateral(s * gridW * 0.5f, 0f);
                 Vector3 top = foot + Vector3.up * 9.8f;
-                batches.AddBeam(foot, top, 0.16f, Vector3.forward);
+                poles.AddBeam(foot, top, 0.16f, Vector3.forward);
                 flags.Add(new FlagMount { Hoist = top - Vector3.up * 0.2f, Scale = 1.5f });
             }
 
             // All poles share one mesh and one material, emitted before the cloths.
-            batches.Emit(root, "FlagPoles", mats.Metal);
+            poles.Emit(root, "FlagPoles", mats.Metal);
 
             // One orientation for all of them: the cloth lies across the wind line.
             var orient = Quaternion.LookRotation(Vector3.Cross(Wind, Vector3.up), Vector3.up);
