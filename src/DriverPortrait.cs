@@ -260,7 +260,7 @@ namespace ZalveZo
             rough = 0.0035f;
             // From here on, Fill drops any sample inside the 3% margin, so the figure is cut off
             // at the border instead of running over it.
-            framed = true;     // everything from here stays in the margin
+            framed = true;     // everything from here stays out of the margin
             // The whole figure is moved 0.06 down. Parts given in unit coordinates land 0.06 lower
             // in the panel.
             Place(0, 0, 0, 0.06f, 1);
