@@ -343,7 +343,6 @@ namespace ZalveZo
             Play(MenuSound.Move);   // creates the instance and builds its clips
             string dir = args[flag + 1];
             System.IO.Directory.CreateDirectory(dir);
-            const int rate = 44100;
             foreach (var clip in instance.clips)
             {
                 var data = new float[clip.samples];
@@ -356,8 +355,8 @@ namespace ZalveZo
                     f.Write(36 + data.Length * 2);
                     f.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
                     f.Write(16); f.Write((short)1); f.Write((short)1);
-                    // Mono 16-bit: byte rate is rate x 2 and block align is 2.
-                    f.Write(rate); f.Write(rate * 2); f.Write((short)2); f.Write((short)16);
+                    // Mono 16-bit: byte rate is Rate x 2 and block align is 2.
+                    f.Write(Rate); f.Write(Rate * 2); f.Write((short)2); f.Write((short)16);
                     f.Write(System.Text.Encoding.ASCII.GetBytes("data"));
                     f.Write(data.Length * 2);
                     foreach (float s in data)
@@ -422,7 +421,7 @@ namespace ZalveZo
             float f = Mathf.Lerp(330, 1320, Mathf.Clamp01(t / .32f));
             // Phase is the integral of the frequency ramp: 330 Hz plus 990 Hz over 0.32 s, then
             // constant at 1320 Hz.
-            float ph = 2 * Mathf.PI * (330 * t + (990) * Mathf.Min(t, .32f) * Mathf.Min(t, .32f) / (2 * .32f) + 990 * Mathf.Max(0f, t - .32f));
+            float ph = 2 * Mathf.PI * (330 * t + 990 * Mathf.Min(t, .32f) * Mathf.Min(t, .32f) / (2 * .32f) + 990 * Mathf.Max(0f, t - .32f));
             float env = Mathf.Min(1, t * 40) * (t < .32f ? 1 : Mathf.Exp(-(t - .32f) * 14));
             return (Mathf.Sin(ph) * .6f + Mathf.Sin(ph * 2) * .15f) * env * .35f * Mathf.Lerp(.6f, 1, f / 1320);
         }
