@@ -101,7 +101,7 @@ namespace ZalveZo
                 if (t > 2.5f)
                 {
                     string hint = Race.Def.Drag
-                        ? $"LAUNCH ON GO   ·   JUMP IT AND YOU'RE HELD {1f:0.0} SECOND"
+                        ? $"LAUNCH ON GO   ·   JUMP IT AND YOU'RE HELD {RaceManager.JumpPenalty:0.0} SECOND"
                         : ControlsHint();
                     NeonGui.Text(new Rect(0f, 680f, w, 40f), hint, NeonGui.Derive(small, 0, TextAnchor.MiddleCenter), Dim);
                 }
@@ -205,7 +205,7 @@ namespace ZalveZo
             if (p.JumpStart && !jumpShown)
             {
                 jumpShown = true;
-                popup = $"JUMP START   <size=32>HELD {1f:0.0}s</size>";
+                popup = $"JUMP START   <size=32>HELD {RaceManager.JumpPenalty:0.0}s</size>";
                 popupColor = Slower;
                 popupTime = Time.time;
             }
@@ -213,7 +213,7 @@ namespace ZalveZo
             {
                 reactionShown = true;
                 // A reaction of 0.15s or under counts as perfect.
-                bool perfect = p.Reaction <= 0.15f;
+                bool perfect = p.Reaction <= RaceManager.PerfectLaunch;
                 popup = perfect ? $"PERFECT LAUNCH   <size=32>{p.Reaction:0.000}  +BOOST</size>"
                                 : $"REACTION   <size=32>{p.Reaction:0.000}</size>";
                 popupColor = perfect ? Gold : Color.white;

@@ -81,7 +81,7 @@ namespace ZalveZo
         {
             var snap = new RaceSnapshot
             {
-                CitySeed = Def.Seed, Laps = Laps, RaceTime = Laps == 0 ? RaceTime : RaceTime,
+                CitySeed = Def.Seed, Laps = Laps, RaceTime = RaceTime,
                 PlayerPosition = Player.Position, PlayerLap = Player.Lap
             };
             for (int i = 0; i < Racers.Count; i++)
@@ -198,7 +198,7 @@ namespace ZalveZo
             // is released at once.
             if (r.IsPlayer && r.Craft.Input is PlayerCraftInput)
             {
-                if (r.JumpStart) { r.Craft.ControlsLocked = true; r.ReleaseAt = 1f; }
+                if (r.JumpStart) { r.Craft.ControlsLocked = true; r.ReleaseAt = JumpPenalty; }
                 return;
             }
             var pace = RivalPace.Current;
@@ -439,7 +439,7 @@ namespace ZalveZo
         public void FinalizeResults()
         {
             // The full race distance is assumed to be Laps times the track length.
-            float measured = Laps * Track.Length;
+            float raceDistance = Laps * Track.Length;
             foreach (var r in Racers)
                 if (!r.Finished)
                 {
@@ -447,13 +447,13 @@ namespace ZalveZo
                     // just-started racer still gets a finite estimate; for example 1500 m gone,
                     // 3000 m to go, 60 s elapsed gives 60 + 1500/30 = 110 s.
                     float speed = Mathf.Max(30f, r.Progress / Mathf.Max(RaceTime, 1f));
-                    r.FinishTime = RaceTime + Mathf.Max(0f, measured - r.Progress) / speed;
+                    r.FinishTime = RaceTime + Mathf.Max(0f, raceDistance - r.Progress) / speed;
                     r.Finished = true;
                     r.FinishEstimated = true;
                     Park(r);
                 }
             RankRacers();
         }
-        public System.Collections.Generic.List<RacerState> Racers { get; } = new System.Collections.Generic.List<RacerState>();
+        public List<RacerState> Racers { get; } = new List<RacerState>();
     }
 }
