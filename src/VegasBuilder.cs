@@ -159,38 +159,38 @@ namespace ZalveZo
         private void BuildWelcomeSign()
         {
             var f = track.FrameAt(-70f);
-            // toNl points back against the track direction, so the sign faces traffic arriving at
+            // toTraffic points back against the track direction, so the sign faces traffic arriving at
             // the start.
-            var toNl = -Flat(f.Forward);
-            var right = f.Lateral(-(f.HalfWidth + 9f), 8f);
-            var rot = Quaternion.LookRotation(toNl, Vector3.up) * Quaternion.Euler(0f, 0f, 45f); // rolled to a diamond
-            unlitBatches.For(mats.SignBacking).AddBox(right, rot, new Vector3(7.4f, 7.4f, 0.4f));
+            var toTraffic = -Flat(f.Forward);
+            var signPos = f.Lateral(-(f.HalfWidth + 9f), 8f);
+            var rot = Quaternion.LookRotation(toTraffic, Vector3.up) * Quaternion.Euler(0f, 0f, 45f); // rolled to a diamond
+            unlitBatches.For(mats.SignBacking).AddBox(signPos, rot, new Vector3(7.4f, 7.4f, 0.4f));
 
             var pink = unlitBatches.For(mats.Neon[1]);
             // The backing box is 0.4 deep, so 0.22 puts the text 0.02 in front of its face.
-            const float hw = 0.22f;
-            var face = right + toNl * hw;
+            const float textOffset = 0.22f;
+            var face = signPos + toTraffic * textOffset;
             var up = Vector3.up;
-            CityBuilder.AddText(pink, face + up * 2.6f, toNl, up, "WELCOME", 0.75f, true);
-            CityBuilder.AddText(pink, face + up * 1.6f, toNl, up, "TO FABULOUS", 0.6f, true);
-            CityBuilder.AddText(unlitBatches.For(mats.Neon[0]), face, toNl, up, "LAS VEGAS", 1.15f, true);
-            CityBuilder.AddText(pink, face - up * 1.6f, toNl, up, "NEVADA", 0.65f, true);
-            CityBuilder.AddText(unlitBatches.For(mats.Neon[3]), face + up * 6.2f, toNl, up, "*", 1.6f, true);
+            CityBuilder.AddText(pink, face + up * 2.6f, toTraffic, up, "WELCOME", 0.75f, true);
+            CityBuilder.AddText(pink, face + up * 1.6f, toTraffic, up, "TO FABULOUS", 0.6f, true);
+            CityBuilder.AddText(unlitBatches.For(mats.Neon[0]), face, toTraffic, up, "LAS VEGAS", 1.15f, true);
+            CityBuilder.AddText(pink, face - up * 1.6f, toTraffic, up, "NEVADA", 0.65f, true);
+            CityBuilder.AddText(unlitBatches.For(mats.Neon[3]), face + up * 6.2f, toTraffic, up, "*", 1.6f, true);
             var green = unlitBatches.For(mats.Neon[5]);
-            var right2 = Vector3.Cross(toNl, up);
+            var right = Vector3.Cross(toTraffic, up);
             // A 7.4 square rolled 45 degrees reaches about 5.23 from its centre. Corners at 5.1
             // keep the dot border just inside the diamond.
-            var corners = new[] { face + up * 5.1f, face + right2 * 5.1f, face - up * 5.1f, face - right2 * 5.1f };
+            var corners = new[] { face + up * 5.1f, face + right * 5.1f, face - up * 5.1f, face - right * 5.1f };
             for (var i = 0; i < 4; i++)
                 for (var t = 0f; t < 1f; t += 1f / 9f)
-                    green.AddFacingQuad(Vector3.Lerp(corners[i], corners[(i + 1) % 4], t), toNl, up, 0.32f, 0.32f, GlyphAtlas.Solid);
+                    green.AddFacingQuad(Vector3.Lerp(corners[i], corners[(i + 1) % 4], t), toTraffic, up, 0.32f, 0.32f, GlyphAtlas.Solid);
             foreach (var o in new float[] { -1.4f, 1.4f })
-                batches.For(mats.Metal).AddBeam(right + right2 * o - up * 8.1f, right + right2 * o - up * 4f, 0.3f, toNl);
+                batches.For(mats.Metal).AddBeam(signPos + right * o - up * 8.1f, signPos + right * o - up * 4f, 0.3f, toTraffic);
 
             // Warm key light on the face.
-            RequestLight(face + toNl * 4f, WorldMaterials.GoldPalette[1], 9000f, 25f, true);
+            RequestLight(face + toTraffic * 4f, WorldMaterials.GoldPalette[1], 9000f, 25f, true);
             // This reserves the sign's spot so that no motel or city block lands on it.
-            Take(right, 6f);
+            Take(signPos, 6f);
         }
 
         // Small motels and shops on both sides of the road near the start.
@@ -260,9 +260,9 @@ namespace ZalveZo
                 {
                     var frontage = Range(110f, 170f);
                     var f = track.FrameAt(d);
-                    // A rejected spot still advances by LampSpacing, so the loop always moves
+                    // A rejected spot still advances by 40, so the loop always moves
                     // forward. It runs until 200 units past the last track distance.
-                    d = PlaceResort(f, sign, frontage) ? d + frontage + Range(15f, LampSpacing) : d + LampSpacing;
+                    d = PlaceResort(f, sign, frontage) ? d + frontage + Range(15f, 40f) : d + 40f;
                 }
             }
         }
@@ -271,7 +271,7 @@ namespace ZalveZo
         private bool PlaceResort(TrackFrame f, int side, float frontage)
         {
             var outward = Flat(f.Right) * side;                 // off-road direction
-            var rd = -outward;                                  // back toward the road
+            var toRoad = -outward;                                  // back toward the road
             var fwd = Flat(f.Forward);
             var kerb = Vector3.ProjectOnPlane(f.Lateral(side * f.HalfWidth), Vector3.up);
             var pos = kerb + outward * 75f + Vector3.up * GroundY;
@@ -294,24 +294,23 @@ namespace ZalveZo
                 new Vector3(frontage, boxH, depth), 8f, false);
 
             // Name strip
-            var wall = pos + rd * (depth * 0.5f);
+            var wall = pos + toRoad * (depth * 0.5f);
             // The 0.05 offset lifts the strips off the glass wall so they don't share its plane.
-            Strip(neon, wall + rd * 0.05f + Vector3.up * (boxH - 0.6f), rd, Vector3.up, frontage, 0.5f);
-            Strip(mats.LaneLight, wall + rd * 0.05f + Vector3.up * 3f, rd, Vector3.up, frontage * 0.5f, 5f);
+            Strip(neon, wall + toRoad * 0.05f + Vector3.up * (boxH - 0.6f), toRoad, Vector3.up, frontage, 0.5f);
+            Strip(mats.LaneLight, wall + toRoad * 0.05f + Vector3.up * 3f, toRoad, Vector3.up, frontage * 0.5f, 5f);
 
             // The formula treats each glyph as 0.68 of its height wide and fits the name into
             // three quarters of the frontage. For example, "GOLD RUSH" on a 140 frontage gives 105
             // / 6.12 ≈ 17.2, which is capped at 6.
             var h = Mathf.Min(6f, frontage * 0.75f / (name.Length * 0.68f));
             var nameOnFacade = unlitBatches.For(neon);
-            CityBuilder.AddText(nameOnFacade, wall + rd * 0.1f + Vector3.up * (boxH * 0.55f), rd, Vector3.up, name, h, true);
+            CityBuilder.AddText(nameOnFacade, wall + toRoad * 0.1f + Vector3.up * (boxH * 0.55f), toRoad, Vector3.up, name, h, true);
 
             // --- slab roof sign, reads on approach ---
-            var roof = wall + rd * 12f + fwd * (Range(-0.25f, 0.25f) * frontage) + Vector3.up * 8f;
+            var roof = wall + toRoad * 12f + fwd * (Range(-0.25f, 0.25f) * frontage) + Vector3.up * 8f;
             batches.For(mats.Metal).AddBox(roof, rot, new Vector3(34f, 1.2f, 20f), 2f);
-            Strip(neon, roof + rd * 10.05f, rd, Vector3.up, 34f, 0.5f);
-            // The light radius is LampSpacing × 1.125 = 45.
-            RequestLight(roof - Vector3.up * 2f, WorldMaterials.GoldPalette[3], 22000f, LampSpacing * 1.125f, true);
+            Strip(neon, roof + toRoad * 10.05f, toRoad, Vector3.up, 34f, 0.5f);
+            RequestLight(roof - Vector3.up * 2f, WorldMaterials.GoldPalette[3], 22000f, 45f, true);
 
             // --- hotel tower(s) behind it; 40% get a pair ---
             var count = Chance(0.4) ? 2 : 1;
@@ -326,9 +325,9 @@ namespace ZalveZo
                 // behind its back wall.
                 var c = pos + outward * (35f + tw * 0.5f + 8f) + fwd * along;
                 AddTower(c, rot, new Vector3(th, tall, tw), 1.0);
-                var sign = c + rd * (tw * 0.5f + 0.3f) + Vector3.up * (tall - 12f);
+                var sign = c + toRoad * (tw * 0.5f + 0.3f) + Vector3.up * (tall - 12f);
                 var h2 = Mathf.Min(7f, th * 0.85f / (name.Length * 0.68f));
-                CityBuilder.AddText(unlitBatches.For(neon), sign, rd, Vector3.up, name, h2, true);
+                CityBuilder.AddText(unlitBatches.For(neon), sign, toRoad, Vector3.up, name, h2, true);
             }
 
             // --- kerbside sign on a post ---
@@ -340,37 +339,37 @@ namespace ZalveZo
             var awnSz = new Vector3(2f, panelH * 0.5f, 12f);
             unlitBatches.For(mats.SignBacking).AddBox(awning, rot, awnSz, 2f);
             var awnLt = unlitBatches.For(mats.Neon[5]);
-            foreach (var oo in new[] { -1f, 1f })
+            foreach (var faceSign in new[] { -1f, 1f })
             {
-                var facing = fwd * oo;
+                var facing = fwd * faceSign;
                 // This offsets half the awning thickness (2) plus 0.02, so the lights sit just off
                 // each face.
                 var face = awning + facing * (awnSz.x * 0.5f + 0.02f);
                 var rOut = Vector3.Cross(facing, Vector3.up).normalized;
-                var hw = awnSz.z;
-                var hh = awnSz.y;
+                var awnW = awnSz.z;
+                var awnH = awnSz.y;
                 for (var u = -0.5f; u <= 0.5f; u += 0.1f)
                 {
-                    awnLt.AddFacingQuad(face + rOut * (u * hw) + Vector3.up * (hh * 0.5f - 0.3f), facing, Vector3.up, 0.4f, 0.4f, GlyphAtlas.Solid);
-                    awnLt.AddFacingQuad(face + rOut * (u * hw) - Vector3.up * (hh * 0.5f - 0.3f), facing, Vector3.up, 0.4f, 0.4f, GlyphAtlas.Solid);
+                    awnLt.AddFacingQuad(face + rOut * (u * awnW) + Vector3.up * (awnH * 0.5f - 0.3f), facing, Vector3.up, 0.4f, 0.4f, GlyphAtlas.Solid);
+                    awnLt.AddFacingQuad(face + rOut * (u * awnW) - Vector3.up * (awnH * 0.5f - 0.3f), facing, Vector3.up, 0.4f, 0.4f, GlyphAtlas.Solid);
                 }
-                var oward = unlitBatches.For(neon);
+                var nameBatch = unlitBatches.For(neon);
                 // Spaces are removed, and the 1.15 per-glyph factor keeps the name within the
                 // awning's height.
-                var wh = Mathf.Min(2.4f, hh * 0.55f / (name.Length * 1.15f));
-                CityBuilder.AddText(oward, face + Vector3.up * (hh * 0.22f), facing, Vector3.up,
+                var wh = Mathf.Min(2.4f, awnH * 0.55f / (name.Length * 1.15f));
+                CityBuilder.AddText(nameBatch, face + Vector3.up * (awnH * 0.22f), facing, Vector3.up,
                     name.Replace(" ", ""), wh, false);
-                Strip(mats.LaneLight, face - Vector3.up * (hh * 0.28f), facing, Vector3.up, hw * 0.8f, hh * 0.3f);
+                Strip(mats.LaneLight, face - Vector3.up * (awnH * 0.28f), facing, Vector3.up, awnW * 0.8f, awnH * 0.3f);
 
                 var marqueeWord = GlyphAtlas.Pick(MarqueeWords, 9, rng);
-                var mh = Mathf.Min(1.6f, hw * 0.7f / (marqueeWord.Length * 0.68f));
-                var marqueePos = face + facing * 0.03f - Vector3.up * (hh * 0.28f);
+                var mh = Mathf.Min(1.6f, awnW * 0.7f / (marqueeWord.Length * 0.68f));
+                var marqueePos = face + facing * 0.03f - Vector3.up * (awnH * 0.28f);
                 CityBuilder.AddText(unlitBatches.For(mats.Neon[3]), marqueePos, facing, Vector3.up,
                     marqueeWord, mh, true);
             }
             // This looks up the light colour by the neon material's index, so Neon and NeonColors
             // must stay in the same order.
-            RequestLight(awning + outward * 3f, mats.NeonColors[System.Array.IndexOf(mats.Neon, neon)], 16000f, LampSpacing, false);
+            RequestLight(awning + outward * 3f, mats.NeonColors[System.Array.IndexOf(mats.Neon, neon)], 16000f, 40f, false);
             return true;
         }
 
@@ -404,7 +403,7 @@ namespace ZalveZo
         private void BuildTower(Vector3 pos)
         {
             pos.y = GroundY;
-            Take(pos, LampSpacing);
+            Take(pos, 40f);
             AddPrism(batches.For(mats.Concrete), pos, 230f, 11f, 7f, 10);
             AddPrism(batches.For(glass), pos + Vector3.up * 228f, 26f, 22f, 22f, 16);
             var ring = unlitBatches.For(mats.RailMagenta);
