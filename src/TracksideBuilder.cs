@@ -162,21 +162,21 @@ namespace ZalveZo
             string word, float letter, int neonIndex)
         {
             var glow = mats.Neon[neonIndex];
-            float h = letter * 1.25f;
+            float width = letter * 1.25f;
             // The blade sign stacks letters vertically, so its long axis is height. For 4 letters
-            // with letter = 1, totalW = 3*1.15 + 1.6 = 5.05.
-            float totalW = (word.Length - 1) * letter * 1.15f + letter * 1.6f;
+            // with letter = 1, height = 3*1.15 + 1.6 = 5.05.
+            float height = (word.Length - 1) * letter * 1.15f + letter * 1.6f;
             // The mount is the bottom of the blade, and the backing box is centred halfway up its
             // height.
-            var center = mount + Vector3.up * (totalW * 0.5f);
+            var center = mount + Vector3.up * (height * 0.5f);
             var rot = Quaternion.LookRotation(along, Vector3.up);
-            unlitBatches.For(mats.SignBacking).AddBox(center, rot, new Vector3(h, totalW, 0.22f), 1f,
+            unlitBatches.For(mats.SignBacking).AddBox(center, rot, new Vector3(width, height, 0.22f), 1f,
                 perRenderer: true);
             var metal = batches.For(mats.Metal);
-            metal.AddBeam(center + Vector3.up * (totalW * 0.4f),
-                center + Vector3.up * (totalW * 0.4f) - facadeNormal * 1.8f, 0.12f, Vector3.up);
-            metal.AddBeam(center - Vector3.up * (totalW * 0.4f),
-                center - Vector3.up * (totalW * 0.4f) - facadeNormal * 1.8f, 0.12f, Vector3.up);
+            metal.AddBeam(center + Vector3.up * (height * 0.4f),
+                center + Vector3.up * (height * 0.4f) - facadeNormal * 1.8f, 0.12f, Vector3.up);
+            metal.AddBeam(center - Vector3.up * (height * 0.4f),
+                center - Vector3.up * (height * 0.4f) - facadeNormal * 1.8f, 0.12f, Vector3.up);
             var nb = unlitBatches.For(glow);
             for (int side = -1; side <= 1; side += 2)
             {
@@ -186,7 +186,7 @@ namespace ZalveZo
                 // backing.
                 var p = center + d * 0.115f;
                 CityBuilder.AddText(nb, p, d, Vector3.up, word, letter, false);
-                CityBuilder.AddFrame(nb, p, d, Vector3.up, Vector3.Cross(d, Vector3.up).normalized, h, totalW);
+                CityBuilder.AddFrame(nb, p, d, Vector3.up, Vector3.Cross(d, Vector3.up).normalized, width, height);
             }
             RequestLight(center + facadeNormal * 1.5f, mats.NeonColors[neonIndex],
                 3000f + word.Length * 400f, 16f, force: false);
@@ -200,15 +200,15 @@ namespace ZalveZo
             // head arm reaches 2.6 m back toward the road.
             var basePos = f.Lateral(side * (f.HalfWidth + 1.2f), 0f) - Vector3.up * 0.5f;
             var top = basePos + Vector3.up * height;
-            var head2 = top - outDir * 2.6f;
+            var headPos = top - outDir * 2.6f;
             batches.For(mats.Metal).AddBeam(basePos, top, 0.22f, Vector3.forward);
-            batches.For(mats.Metal).AddBeam(top, head2, 0.16f, Vector3.up);
-            unlitBatches.For(head).AddBox(head2 - Vector3.up * 0.12f,
+            batches.For(mats.Metal).AddBeam(top, headPos, 0.16f, Vector3.up);
+            unlitBatches.For(head).AddBox(headPos - Vector3.up * 0.12f,
                 Quaternion.LookRotation(Flat(f.Forward), Vector3.up),
                 new Vector3(0.3f, 0.12f, 1.8f), 1f, perRenderer: true);
             // The lamp's light is forced, so distance culling does not drop it, but it can still
             // be removed by spacing or by the cap.
-            RequestLight(head2 - Vector3.up * 0.8f, light, lumens, height * 3.5f, force: true);
+            RequestLight(headPos - Vector3.up * 0.8f, light, lumens, height * 3.5f, force: true);
         }
 
         /// <summary>A glow strip quad in the unlit batch.</summary>
