@@ -244,21 +244,21 @@ namespace ZalveZo {
             // Centres the whole row of tabs. For three sets the row is 3×260 + 2×20 = 820 units
             // wide.
             float startX = w / 2 - (tabW * Tracks.Sets.Length + tabGap * (Tracks.Sets.Length - 1)) / 2;
-            foreach (TrackSet s2 in Tracks.Sets) {
+            foreach (TrackSet tabSet in Tracks.Sets) {
                 Rect tab = new Rect(startX, 118, tabW, tabH);
-                bool here = s2 == set;
-                Color c = NeonTheme.PrimaryFor(Tracks.InSet(s2)[0].Theme);
+                bool here = tabSet == set;
+                Color c = NeonTheme.PrimaryFor(Tracks.InSet(tabSet)[0].Theme);
                 NeonGui.Box(tab, here ? new Color(c.r * 0.15f, c.g * 0.15f, c.b * 0.15f, 0.95f)
                                       : new Color(1f, 1f, 1f, 0.04f));
                 NeonGui.Box(new Rect(tab.x, tab.yMax - 3, tab.width, 3), here ? c : new Color(1f, 1f, 1f, 0.15f));
-                string label = $"{Tracks.SetName(s2)}  ·  {Tracks.InSet(s2).Length} TRACKS";
+                string label = $"{Tracks.SetName(tabSet)}  ·  {Tracks.InSet(tabSet).Length} TRACKS";
                 if (here) NeonGui.Glow(tab, label, NeonGui.Derive(nameStyle, fontSize: 20), c);
                 else      NeonGui.Text(tab, label, NeonGui.Derive(nameStyle, fontSize: 20), Dim);
                 // Using the event stops the click from also reaching the cards drawn below in the
                 // same pass.
                 if (Event.current.type == EventType.MouseDown && tab.Contains(Event.current.mousePosition)) {
                     Event.current.Use();
-                    if (!here) ShowSet(s2);
+                    if (!here) ShowSet(tabSet);
                 }
                 startX += tabW + tabGap;
             }
@@ -301,7 +301,7 @@ namespace ZalveZo {
             Color c = NeonTheme.PrimaryFor(def.Theme);
             Color a = NeonTheme.AccentFor(def.Theme);
             bool   sel = i == selected;
-            bool   open = Progression.IsUnlocked(def);
+            bool   unlocked = Progression.IsUnlocked(def);
             float  pulse = 0.55f + 0.45f * Mathf.Sin(Time.unscaledTime * 5);
 
             NeonGui.Box(card, sel
@@ -323,9 +323,9 @@ namespace ZalveZo {
             NeonGui.Text(new Rect(x, y, w, 22), $"TRACK {System.Array.IndexOf(inSet, def) + 1} OF {inSet.Length}", NeonGui.Derive(label, alignment: TextAnchor.MiddleCenter), new Color(Dim.r, Dim.g, Dim.b, 0.6f));
             y += 24;
 
-            Color name = open ? c : new Color(c.r * 0.75f, c.g * 0.75f, c.b * 0.75f);
-            if (sel) NeonGui.Glow(new Rect(card.x, y, card.width, 40), def.Name, nameStyle, name);
-            else     NeonGui.Text(new Rect(card.x, y, card.width, 40), def.Name, nameStyle, name);
+            Color nameColor = unlocked ? c : new Color(c.r * 0.75f, c.g * 0.75f, c.b * 0.75f);
+            if (sel) NeonGui.Glow(new Rect(card.x, y, card.width, 40), def.Name, nameStyle, nameColor);
+            else     NeonGui.Text(new Rect(card.x, y, card.width, 40), def.Name, nameStyle, nameColor);
             y += 42;
 
             GUIStyle loc = NeonGui.Derive(wrap, alignment: TextAnchor.UpperCenter);
@@ -335,15 +335,15 @@ namespace ZalveZo {
             NeonGui.Text(new Rect(x, y, w, lh), def.Location, loc, Dim);
             y += lh + 6;
 
-            Rect roundel = new Rect(x, y, w, w * 0.62f);
-            NeonGui.Box(roundel, new Color(0f, 0f, 0f, 0.35f));
+            Rect mapRect = new Rect(x, y, w, w * 0.62f);
+            NeonGui.Box(mapRect, new Color(0f, 0f, 0f, 0.35f));
             Color prev = GUI.color;
             // Tinting GUI.color dims the map on locked tracks; the previous colour is restored so
             // later draws are not affected.
-            GUI.color = open ? Color.white : new Color(1, 1, 1, 0.55f);
-            GUI.DrawTexture(roundel, maps[i], ScaleMode.ScaleToFit, alphaBlend: true);
+            GUI.color = unlocked ? Color.white : new Color(1, 1, 1, 0.55f);
+            GUI.DrawTexture(mapRect, maps[i], ScaleMode.ScaleToFit, alphaBlend: true);
             GUI.color = prev;
-            y += roundel.height + 10;
+            y += mapRect.height + 10;
 
             string format = def.Loop ? "CIRCUIT  ·  1, 3 OR 5 LAPS" : def.Drag ? "DRAG RACE, ONE ON ONE" : "POINT TO POINT";
             string surface = def.Theme == TrackTheme.River ? "RIVER WATER & RAPIDS"
@@ -373,7 +373,7 @@ namespace ZalveZo {
 
             // The state of the track: unlocked, locked, or only in the full game.
             Rect stateRect = new Rect(card.x, card.yMax - 52, card.width, 36);
-            if (open) NeonGui.Glow(stateRect, Edition.IsDemo ? "FREE IN THE DEMO" : "UNLOCKED",
+            if (unlocked) NeonGui.Glow(stateRect, Edition.IsDemo ? "FREE IN THE DEMO" : "UNLOCKED",
                                    NeonGui.Derive(nameStyle, fontSize: 22), c);
             else      NeonGui.Text(stateRect,
                                    Progression.NeedsFullGame(def) ? "FULL GAME" : "LOCKED",
