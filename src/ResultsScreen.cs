@@ -82,7 +82,7 @@ namespace ZalveZo
         /// <summary>The full table waits behind the big finish banner so the moment gets its moment</summary>
         bool TableVisible => finishedAt >= 0 && Since >= BannerTime;
         /// <summary>A short pause after the table appears before it accepts input</summary>
-        bool AcceptingInput => Since >= 3.1999998f;
+        bool AcceptingInput => Since >= BannerTime + 0.6f;
 
         void Update()
         {
@@ -92,7 +92,7 @@ namespace ZalveZo
             if (finishedAt < 0) finishedAt = Time.unscaledTime;
             // If anyone is still running after CallRaceAfter seconds, the race manager settles the
             // standings itself and the result is recorded from then on.
-            if (!finalized && Since > RaceCallAfterOrDefault())
+            if (!finalized && Since > CallRaceAfter)
             {
                 race.FinalizeResults();
                 finalized = true;
@@ -106,7 +106,7 @@ namespace ZalveZo
             if (finalized) RecordResult();
 
             // Drop WATCH REPLAY when there's nothing to replay
-            if (!Replayable && System.Array.IndexOf(options, Option.Replay) >= 0)
+            if (!Replayable && Array.IndexOf(options, Option.Replay) >= 0)
             {
                 // Once Replay is dropped the list shrinks by one, so the selection goes back to
                 // the first entry to stay in range.
@@ -143,8 +143,6 @@ namespace ZalveZo
             // selected.
             if (kb?.escapeKey.wasPressedThisFrame == true || gp?.buttonEast.wasPressedThisFrame == true) Choose(Option.MainMenu);
         }
-
-        static float RaceCallAfterOrDefault() => CallRaceAfter;
 
         public void Choose(Option option)
         {
@@ -347,13 +345,13 @@ namespace ZalveZo
             // of a 1120 panel.
             float x0 = panel.x + (panel.width - (bw * options.Length + gap * (options.Length - 1))) * 0.5f;
             float by = panel.yMax - 120;
-            float pulse2 = 0.55f + 0.45f * Mathf.Sin(Time.unscaledTime * 5f);
+            float buttonPulse = 0.55f + 0.45f * Mathf.Sin(Time.unscaledTime * 5f);
             for (int i = 0; i < options.Length; i++)
             {
                 var b = new Rect(x0 + i * (bw + gap), by, bw, 70);
                 bool on = i == selected;
                 NeonGui.Box(b, on ? new Color(Cyan.r, Cyan.g, Cyan.b, 0.14f) : new Color(1f, 1f, 1f, 0.04f));
-                NeonGui.Box(new Rect(b.x, b.yMax - 4, b.width, 4), on ? new Color(Cyan.r, Cyan.g, Cyan.b, pulse2) : new Color(1, 1, 1, 0.15f));
+                NeonGui.Box(new Rect(b.x, b.yMax - 4, b.width, 4), on ? new Color(Cyan.r, Cyan.g, Cyan.b, buttonPulse) : new Color(1, 1, 1, 0.15f));
                 if (on) NeonGui.Glow(b, Label(options[i]), button, i == 0 ? Cyan : Color.white);
                 else NeonGui.Text(b, Label(options[i]), button, Dim);
 
