@@ -129,7 +129,7 @@ namespace ZalveZo
                 float env = Mathf.Exp(-local * 6f) * Mathf.Min(1f, local * 300f);
                 // Phase uses the overall time t, not local, so the jump to the second note can
                 // start mid-cycle; the 300x attack ramp covers it.
-                data[i] = (Mathf.Sin(2f * Mathf.PI * f * t)) * env * 0.4f;
+                data[i] = Mathf.Sin(2f * Mathf.PI * f * t) * env * 0.4f;
             }
             return Make("Chime", data);
         }
@@ -220,7 +220,7 @@ namespace ZalveZo
             var rng = new System.Random(23);
             var left = new float[n + xf];
             var right = new float[n + xf];
-            float n1 = 0, n2 = 0, hp1 = 0, hp2 = 0;
+            float lowLeft = 0, lowRight = 0, hp1 = 0, hp2 = 0;
             // Wave arrival times in seconds within the 12 s default loop; they assume that length.
             float[] wavesAt = { 0.6f, 4.1f, 7.3f, 10.2f };
 
@@ -229,17 +229,17 @@ namespace ZalveZo
                 float t = i / (float)Rate;
                 float noiseLeft = (float)rng.NextDouble() * 2f - 1f;
                 float noiseRight = (float)rng.NextDouble() * 2f - 1f;
-                n1 += (noiseLeft - n1) * 0.04f;
-                n2 += (noiseRight - n2) * 0.04f;
+                lowLeft += (noiseLeft - lowLeft) * 0.04f;
+                lowRight += (noiseRight - lowRight) * 0.04f;
                 hp1 += (noiseLeft - hp1) * 0.4f;
                 hp2 += (noiseRight - hp2) * 0.4f;
 
                 // Four waves per loop, each reaching the right channel a quarter second after the left
                 float sizeLeft = 0.25f, sizeRight = 0.25f;
-                foreach (float boat in wavesAt)
+                foreach (float arrival in wavesAt)
                 {
-                    float onLeft = t - boat;
-                    float onRight = t - boat - 0.25f;
+                    float onLeft = t - arrival;
+                    float onRight = t - arrival - 0.25f;
                     // Before arrival a wave only counts from 1.5 s out, as a Gaussian build-up;
                     // after arrival it decays exponentially and keeps adding for the rest of the
                     // buffer.
@@ -250,8 +250,8 @@ namespace ZalveZo
                         sizeRight += onRight < 0 ? Mathf.Exp(-onRight * onRight * 3f) * 0.6f
                                                  : Mathf.Exp(-onRight * 0.9f);
                 }
-                left[i] = (n1 * 3f + (noiseLeft - hp1) * 0.15f) * sizeLeft;
-                right[i] = (n2 * 3f + (noiseRight - hp2) * 0.15f) * sizeRight;
+                left[i] = (lowLeft * 3f + (noiseLeft - hp1) * 0.15f) * sizeLeft;
+                right[i] = (lowRight * 3f + (noiseRight - hp2) * 0.15f) * sizeRight;
             }
 
             var data = new float[n * 2];
