@@ -204,15 +204,15 @@ namespace ZalveZo
                 float phi = Range(0f, Mathf.PI * 2f);
                 // The x offset stays between 110 and 225 m on either side. With a half-width of at
                 // most 14 m, a block's x extent ends by 239, inside the 240 m end walls.
-                float xSign = (Chance(0.5) ? 1f : -1f) * Range(110f, 225f);
-                Vector3 p = OnRing(xSign, phi, FloorRadius);
+                float x = (Chance(0.5) ? 1f : -1f) * Range(110f, 225f);
+                Vector3 p = OnRing(x, phi, FloorRadius);
                 int near = track.ClosestIndex(p, -1, 50);
                 TrackFrame fp = track[near];
                 // A block is dropped when its base point is within the lane half-width plus 14 m
                 // of the nearest track frame.
                 if ((p - fp.Position).magnitude < fp.HalfWidth + 14f) continue;
 
-                Vector3 n = UpAt(phi);       // outward radial
+                Vector3 n = UpAt(phi);       // toward the axis
                 Vector3 along = AroundAt(phi);
                 Vector3 s = new Vector3(Range(12f, 28f), Range(6f, 30f), Range(12f, 30f));
                 // With this rotation, local x is world x, local y is the ring's inward direction
@@ -232,7 +232,7 @@ namespace ZalveZo
                 {
                     // The sign goes on the end face that looks toward x = 0, the middle of the
                     // ring. It sits 0.15 m off that face.
-                    Vector3 side = xSign > 0f ? Vector3.left : Vector3.right;
+                    Vector3 side = x > 0f ? Vector3.left : Vector3.right;
                     // The sign height is capped 2 m under the roof, so short blocks still carry a
                     // sign below their cap.
                     Vector3 panel = p + n * Mathf.Min(s.y - 2f, Range(4f, 9f)) + side * (s.x * 0.5f + 0.15f);
@@ -275,8 +275,8 @@ namespace ZalveZo
         /// where the lane runs through a tube.</summary>
         private void BuildLights()
         {
-            // Lamps stand every 45 m, which reuses the hub radius value as the spacing.
-            float spacing = HubRadius;
+            // Lamps stand every 45 m.
+            float spacing = 45f;
             int side = 1;
             for (float d = 10f; d < track.Length; d += spacing)
             {
