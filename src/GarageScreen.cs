@@ -219,14 +219,14 @@ namespace ZalveZo
                 if (Rows[i] == Row.Chassis)
                 {
                     var c = Garage.Presets[chassis];
-                    var blurbStyle = NeonGui.Derive(body, NeonGui.Readable(20), null, null, null);
+                    var blurbStyle = NeonGui.Derive(body, NeonGui.Readable(20));
                     float blurbH = blurbStyle.CalcHeight(new GUIContent(c.Blurb), w);
                     NeonGui.Text(new Rect(x, y, w, blurbH), c.Blurb, blurbStyle, Dim);
                     y += blurbH + 8f;
                     // the numbers, one bar each
                     foreach (var (stat, amount) in c.Stats)
                     {
-                        NeonGui.Text(new Rect(x, y, 200f, 22f), stat, NeonGui.Derive(label, 18, null, null, null),
+                        NeonGui.Text(new Rect(x, y, 200f, 22f), stat, NeonGui.Derive(label, 18),
                             new Color(Dim.r, Dim.g, Dim.b, 0.65f));
                         NeonGui.Bar(new Rect(x + 200f, y + 7f, 300f, 8f), amount, selected ? accent : new Color(accent.r, accent.g, accent.b, 0.6f));
                         // a tick at the middle of the bar
@@ -254,7 +254,7 @@ namespace ZalveZo
                         y += 32f;
                     }
                     if (locked)
-                        NeonGui.Text(new Rect(x, y, w, 24f), "LOCKED   ·   " + Garage.HowToUnlock(opt), NeonGui.Derive(small, 18, null, null, null), NeonTheme.Accent);
+                        NeonGui.Text(new Rect(x, y, w, 24f), "LOCKED   ·   " + Garage.HowToUnlock(opt), NeonGui.Derive(small, 18), NeonTheme.Accent);
                     y += 26f;
                 }
 
@@ -285,7 +285,7 @@ namespace ZalveZo
             NeonGui.Text(new Rect(x, 1000f, w + 200f, 30f),
                 InputPrompts.Either("↑ ↓  SELECT   ·   ← →  CHANGE   ·   ESC  DONE",
                                     "↑ ↓  SELECT   ·   ← →  CHANGE   ·   " + InputPrompts.Back + "  DONE"),
-                NeonGui.Derive(small, 0, TextAnchor.MiddleLeft, null, null), new Color(Dim.r, Dim.g, Dim.b, 0.6f));
+                NeonGui.Derive(small, 0, TextAnchor.MiddleLeft), new Color(Dim.r, Dim.g, Dim.b, 0.6f));
         }
     }
 }
