@@ -91,7 +91,7 @@ namespace ZalveZo
                     Vector3.one * 0.3f, metal);
             // The step is 5.8 / 6, so seven hooks from -2.9 to 2.9; the 2.91 bound keeps the last
             // one despite float drift.
-            for (float ix = -2.9f; ix <= 2.91f; ix += 0.9666667f)
+            for (float ix = -2.9f; ix <= 2.91f; ix += 5.8f / 6f)
                 Primitive(PrimitiveType.Sphere, banner, new Vector3(ix, 0.05f, 0), Quaternion.identity, Vector3.one * 0.14f, metal);
 
             // the pool of light, brightest around the face, team colour at the rim
