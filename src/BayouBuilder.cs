@@ -42,7 +42,7 @@ namespace ZalveZo
 		const int MaxLights = 280;
 
 		// Ground materials, by index: mud, grass.
-		readonly UnityEngine.Material mud, grass;
+		readonly Material mud, grass;
 		readonly Material swampWater, bark, canopy, moss, planks;
 
 		/// <summary>
@@ -58,10 +58,10 @@ namespace ZalveZo
 		/// <summary>
 		/// Order must match the indices Ground returns: 0 is mud, 1 is grass.
 		/// </summary>
-		protected override UnityEngine.Material[] Grounds => new[] { mud, grass };
+		protected override Material[] Grounds => new[] { mud, grass };
 
 		// Grass on flat ground at least 10 m out; mud on the bank and on slopes.
-		protected override int Ground(UnityEngine.Vector3 normal, float y, float a)
+		protected override int Ground(Vector3 normal, float y, float a)
 			=> a >= 10f && normal.y >= 0.85f ? 1 : 0;
 
 		// The bank slopes down into the water; past it the ground lies under the
@@ -121,17 +121,17 @@ namespace ZalveZo
 			AddPrism(batches.For(bark), foot + Vector3.up * (height * 0.25f - 0.5f),
 				height * 0.5f, height * 0.035f, height * 0.02f, 6);
 
-			var mb = batches.For(canopy);
-			var ms = batches.For(moss);
+			var canopyBatch = batches.For(canopy);
+			var mossBatch = batches.For(moss);
 			// Gives 2 or 3 limbs; the upper bound is exclusive.
 			int limbs = rng.Next(2, 4);
 			for (int l = 0; l < limbs; l++)
 			{
 				var crown = foot + new Vector3(Range(-0.15f, 0.15f) * height,
-					height * Range(Shoulder, 0.85f), Range(-0.15f, 0.15f) * height);
+					height * Range(0.6f, 0.85f), Range(-0.15f, 0.15f) * height);
 				float sprawl = height * Range(0.35f, 0.55f);
 
-				mb.AddBox(crown, Quaternion.Euler(0f, Range(0f, 90f), 0f),
+				canopyBatch.AddBox(crown, Quaternion.Euler(0f, Range(0f, 90f), 0f),
 					new Vector3(sprawl, height * 0.08f, sprawl * Range(0.7f, 1f)), 4f);
 
 				// Spanish moss, hung below the crown.
@@ -143,11 +143,11 @@ namespace ZalveZo
 					var faceDir = Quaternion.Euler(0, Range(0f, 180f), 0) * Vector3.forward;
 					// Sideways half-width of each moss strand, with a narrower 0.1 spread at the
 					// bottom so the strand tapers.
-					var outward = Vector3.Cross(Vector3.up, faceDir) * 0.35f;
-					var wind = Vector3.Cross(Vector3.up, faceDir) * 0.1f;
+					var topHalfWidth = Vector3.Cross(Vector3.up, faceDir) * 0.35f;
+					var bottomHalfWidth = Vector3.Cross(Vector3.up, faceDir) * 0.1f;
 
-					AddDoubleQuad(ms, p + outward, p - outward,
-						p - Vector3.up * drop - wind, p - Vector3.up * drop + wind);
+					AddDoubleQuad(mossBatch, p + topHalfWidth, p - topHalfWidth,
+						p - Vector3.up * drop - bottomHalfWidth, p - Vector3.up * drop + bottomHalfWidth);
 				}
 			}
 		}
