@@ -61,7 +61,7 @@ namespace ZalveZo
 
         /// <summary>Whether a point lies inside the frozen part of the lake.</summary>
         static bool Frozen(float x, float z) =>
-            x > -40f && x < 1080f + 60f * Mathf.Sin(z / 80f) && z < 760f + LampSpacing * Mathf.Sin(x / 110f);
+            x > -40f && x < 1080f + 60f * Mathf.Sin(z / 80f) && z < 760f + 50f * Mathf.Sin(x / 110f);
 
         static float Natural(float x, float z)
         {
@@ -103,7 +103,6 @@ namespace ZalveZo
             BuildForest();
             BuildShore();
             BuildIceShacks();
-            // The lamp spacing is the same value that shapes the frozen edge's wiggle.
             BuildCourseLights(LampSpacing, 9f, WorldMaterials.WhitePalette[2], 10000f);
             BuildSteamer(new Vector3(620f, 0f, 1150f));
             BuildStateline();
@@ -163,13 +162,13 @@ namespace ZalveZo
 
             // A row of pontoons off the marina.
             TrackFrame pier = track.FrameAt(300f);
-            Vector3 jt = Beside(pier, -1, 4f);
+            Vector3 jetty = Beside(pier, -1, 4f);
             Vector3 cross = -TracksideBuilder.Flat(pier.Right);
             var bays = batches.For(logs);
             // Ten pontoons, 6 m apart, out to 54 m from the marina point.
             for (float d = 0f; d < 60f; d += 6f)
             {
-                Vector3 bp = jt + cross * d;
+                Vector3 bp = jetty + cross * d;
                 // Pontoons are set at a fixed height rather than on the ground.
                 bp.y = 1.1f;
                 bays.AddBox(bp, Quaternion.LookRotation(cross), new Vector3(4f, 0.3f, 6.2f), 2f);
@@ -208,7 +207,7 @@ namespace ZalveZo
                 b.AddBox(c + new Vector3(0f, deckY + 1.4f, 0f), Quaternion.identity, new Vector3(l, 2.8f, w), 4f);
                 foreach (float side in new[] { -1f, 1f })
                     GlowStrip(mats.LaneLight, c + new Vector3(0f, deckY + 2.6f, side * (w * 0.5f + 0.02f)),
-                              new Vector3(0f, 0f, side), Vector3.up, l * 0.95f, IceY);
+                              new Vector3(0f, 0f, side), Vector3.up, l * 0.95f, 0.12f);
                 // deckY ends at 8.1, which places the name and lamp above the top deck.
                 deckY += 2.8f;
             }
@@ -228,8 +227,7 @@ namespace ZalveZo
             for (int i = 0; i < 9; i++)
             {
                 Vector3 c = cluster + new Vector3(Range(-500f, 500f), 0f, Range(-300f, 300f));
-                // Depth range reuses the lamp spacing as its upper bound.
-                var size = new Vector3(Range(40f, 70f), Range(60f, 140f), Range(30f, LampSpacing));
+                var size = new Vector3(Range(40f, 70f), Range(60f, 140f), Range(30f, 50f));
                 AddTower(c, Quaternion.Euler(0f, Range(-30f, 30f), 0f), size, 1.0);
                 // Only the first four towers get a sign.
                 if (i < signs.Length)
@@ -237,7 +235,7 @@ namespace ZalveZo
                     // A neon sign near the top, on the side turned toward the lake.
                     var faces = (new Vector3(400f, 0f, 400f) - c).normalized;
                     CityBuilder.AddText(unlitBatches.For(mats.Neon[i % mats.Neon.Length]),
-                                        c + faces * (size.z * Shoulder) + Vector3.up * (size.y - 10f),
+                                        c + faces * (size.z * 0.6f) + Vector3.up * (size.y - 10f),
                                         faces, Vector3.up, signs[i], 8f, true);
                 }
             }
