@@ -49,7 +49,7 @@ namespace ZalveZo
             // bank climbs from -0.3 to 2.5. At a = 11.5 the input is 0.5 and the height is about
             // 1.1 before noise.
             float swell = Mathf.SmoothStep(-.3f, 2.5f, (a - Shallows) / (Beach - Shallows));
-            if (a < Beach) return swell + (Mathf.PerlinNoise(x * .2f, z * .2f) - .5f) * Shoulder;   // a bank the car can sit on
+            if (a < Beach) return swell + (Mathf.PerlinNoise(x * .2f, z * .2f) - .5f) * .6f;   // a bank the car can sit on
             // Wall height tends toward a cap of 110 to 220 set by very wide noise, and rises by 1
             // - exp(-d/L) of it, where d is the distance past the beach and L runs 35 to 60. With
             // L = 50 and d = 50 a wall capped at 165 stands about 104 high.
@@ -189,7 +189,7 @@ namespace ZalveZo
         {
             TrackFrame f = track.FrameAt(distance);
             Vector3 across = TracksideBuilder.Flat(f.Right);
-            Vector3 at = new Vector3(f.Position.x, f.Position.y, f.Position.z);
+            Vector3 at = f.Position;
             // The deck stands 135 m above the course where the bridge is built, and runs 380 m
             // across the course.
             float deck = at.y + 135f;
@@ -203,7 +203,7 @@ namespace ZalveZo
             {
                 // Each edge strip sits 7.05 m along the course from the deck's centre line, just
                 // past the 7 m half of the 14 m deck.
-                Vector3 edge = new Vector3(at.x, deck - Shoulder, at.z) + TracksideBuilder.Flat(f.Forward) * (side * 7.05f);
+                Vector3 edge = new Vector3(at.x, deck - .6f, at.z) + TracksideBuilder.Flat(f.Forward) * (side * 7.05f);
                 glow.AddBeam(edge - across * 190f, edge + across * 190f, .25f, Vector3.up);    // the strip down the span
             }
             Vector3? last = null;
@@ -227,7 +227,7 @@ namespace ZalveZo
                     // Struts go on every second point and only where the arch is more than 2 m
                     // under the deck.
                     if (i % 2 == 0 && deck - y > 2f)
-                        steel.AddBeam(rail, new Vector3(rail.x, deck - .8f, rail.z), Shoulder, aim * Vector3.forward);
+                        steel.AddBeam(rail, new Vector3(rail.x, deck - .8f, rail.z), .6f, aim * Vector3.forward);
                 }
                 // The point is stored without the side offset, so both rails rebuild their own
                 // start from it.
@@ -250,7 +250,7 @@ namespace ZalveZo
                 // A cabin that has no room is skipped, not moved, so fewer than six may stand and
                 // a named one can be missing.
                 if (!Free(at, 7f)) continue;
-                AddCabin(at, -TracksideBuilder.Flat(f.Right) * (float)side,
+                AddCabin(at, -TracksideBuilder.Flat(f.Right) * side,
                     new Vector3(Range(7f, 10f), Range(3.5f, 4.5f), Range(6f, 8f)), wood, mats.Metal,
                     i == 0 ? "PHANTOM RANCH" : i == 1 ? "CANTINA" : null);
             }

@@ -113,7 +113,7 @@ namespace ZalveZo
             // Six wheels: three axle positions on each side.
             for (int z = -1; z <= 1; z++)
                 foreach (int s in new[] { -1, 1 })
-                    batches.For(mats.Metal).AddBox(p + rot * new Vector3(s * 1.7f, Shoulder, z * 1.8f), rot,
+                    batches.For(mats.Metal).AddBox(p + rot * new Vector3(s * 1.7f, 0.6f, z * 1.8f), rot,
                                                    new Vector3(0.5f, 1.2f, 1.2f), 1f);
             unlitBatches.For(mats.LaneLight).AddBox(p + rot * new Vector3(0f, 2f, 2.55f), rot,
                                                     new Vector3(2f, 0.3f, 0.1f), 1f);

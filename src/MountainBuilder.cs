@@ -147,7 +147,7 @@ namespace ZalveZo
                 var along = TracksideBuilder.Flat(f.Right);
 
                 // pylon
-                metal.AddBeam(at - Vector3.up, at + Vector3.up * 14f, Shoulder, TracksideBuilder.Flat(f.Forward));
+                metal.AddBeam(at - Vector3.up, at + Vector3.up * 14f, 0.6f, TracksideBuilder.Flat(f.Forward));
                 metal.AddBeam(at + Vector3.up * 14f - along * 3f, at + Vector3.up * 14f + along * 3f, 0.4f, Vector3.up);
                 unlitBatches.For(mats.RailCyan).AddBox(at + Vector3.up * 14.5f, Quaternion.LookRotation(TracksideBuilder.Flat(f.Forward)), new Vector3(0.5f, 0.3f, 0.5f), 1f, perRenderer: true);
 
@@ -171,7 +171,7 @@ namespace ZalveZo
                         {
                             var p = Vector3.Lerp(a, b, t);
                             metal.AddBeam(p, p - Vector3.up * 2f, 0.05f, TracksideBuilder.Flat(f.Forward));
-                            metal.AddBox(p - Vector3.up * 2.3f, Quaternion.LookRotation(TracksideBuilder.Flat(f.Forward)), new Vector3(1.6f, 0.15f, Shoulder), 1f, perRenderer: true);
+                            metal.AddBox(p - Vector3.up * 2.3f, Quaternion.LookRotation(TracksideBuilder.Flat(f.Forward)), new Vector3(1.6f, 0.15f, 0.6f), 1f, perRenderer: true);
                         }
                     }
                 }
@@ -236,11 +236,11 @@ namespace ZalveZo
                 float r = Range(900f, 1600f);
                 float height = Range(900f, 1500f);
 
-                TracksideBuilder.AddCone(batches.For(rock), basePos, height, r, Range(0f, LightSpacing));
+                TracksideBuilder.AddCone(batches.For(rock), basePos, height, r, Range(0f, 60f));
                 // The snow cap starts at 0.55 of the peak height and reaches 1.02 of it, so its
                 // tip sits just above the rock cone's tip.
                 TracksideBuilder.AddCone(batches.For(snow), basePos + Vector3.up * (height * 0.55f),
-                                         height * 0.47f, r * 0.46f, Range(0f, LightSpacing));
+                                         height * 0.47f, r * 0.46f, Range(0f, 60f));
             }
         }
 

@@ -49,7 +49,7 @@ namespace ZalveZo
             {
                 // The lakebed: sloping down from the trail edge to two metres
                 // below zero, with a little noise.
-                float bed = Mathf.SmoothStep(0f, 1f, a / LightSpacing);
+                float bed = Mathf.SmoothStep(0f, 1f, a / 70f);
                 // Subtracting railY makes the bed end at y = -2 when this value is taken relative
                 // to the rail height.
                 float shore = Mathf.Lerp(-0.3f, -2f - railY, bed);
@@ -131,7 +131,7 @@ namespace ZalveZo
             Vector3 pad = pos - outward * 30f;
             pad.y = GroundAt(pad) + 0.2f;
             batches.For(mats.Concrete).AddBox(pad, Quaternion.LookRotation(outward),
-                new Vector3(24f, Shoulder, 24f), 4f, true);
+                new Vector3(24f, 0.6f, 24f), 4f, true);
             for (int i = 0; i < 8; i++)
             {
                 float ang = i * Mathf.PI / 4f;
