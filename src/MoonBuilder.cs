@@ -190,7 +190,7 @@ namespace ZalveZo
         private void BuildBase(TrackFrame f, int side)
         {
             var s = Beside(f, side, 50f);
-            var tangent = -TracksideBuilder.Flat(f.Right) * side;
+            var outward = -TracksideBuilder.Flat(f.Right) * side;
             var along = TracksideBuilder.Flat(f.Forward);
 
             for (int i = 0; i < 4; i++)
@@ -208,15 +208,15 @@ namespace ZalveZo
                 if (i < 3)
                 {
                     // air handling duct to the next module
-                    var earthLevel = s + along * ((i - 0.5f) * 30f);
-                    earthLevel.y = GroundAt(earthLevel);
-                    batches.For(hull).AddBeam(c + Vector3.up * 2f, earthLevel + Vector3.up * 2f, 3.2f, Vector3.up);
+                    var next = s + along * ((i - 0.5f) * 30f);
+                    next.y = GroundAt(next);
+                    batches.For(hull).AddBeam(c + Vector3.up * 2f, next + Vector3.up * 2f, 3.2f, Vector3.up);
                 }
 
                 // a glow strip on each module
-                GlowStrip(mats.LaneLight, c + tangent * (r * 0.92f) + Vector3.up * 2f, tangent,
-                          Vector3.up, r * 0.8f, Shoulder);
-                RequestLight(c + tangent * (r + 3f) + Vector3.up * 3f,
+                GlowStrip(mats.LaneLight, c + outward * (r * 0.92f) + Vector3.up * 2f, outward,
+                          Vector3.up, r * 0.8f, 0.6f);
+                RequestLight(c + outward * (r + 3f) + Vector3.up * 3f,
                              WorldMaterials.SilverPalette[3], 3500f, 18f, true);
                 // Take reserves the dome's footprint, plus 3 units, so later placements keep clear
                 // of it.
@@ -224,12 +224,12 @@ namespace ZalveZo
             }
 
             // the beacon pole
-            var pole = s - tangent * 20f;
+            var pole = s - outward * 20f;
             pole.y = GroundAt(pole);
             batches.For(mats.Metal).AddBeam(pole, pole + Vector3.up * 28f, 0.5f, Vector3.forward);
             unlitBatches.For(mats.Beacon).AddBox(pole + Vector3.up * 28.5f, Quaternion.identity,
                                                  Vector3.one, 1f, true);
-            AddSignPanel(s + tangent * 12f + Vector3.up * 8f, tangent, "TRANQUILITY BASE", 1.2f, 0);
+            AddSignPanel(s + outward * 12f + Vector3.up * 8f, outward, "TRANQUILITY BASE", 1.2f, 0);
         }
     }
 }
