@@ -185,26 +185,26 @@ namespace ZalveZo
             // Target speed blends from top speed (boost top when boosting on FullBoost levels)
             // toward the corner speed as the bend goes from 12 to 95 degrees, then drops by up to
             // 12% at low skill.
-            float target_ = Mathf.Lerp((pace.FullBoost && (c.Boost || craft.Boosting) ? craft.BoostMaxSpeed : craft.MaxSpeed)
+            float targetSpeed = Mathf.Lerp((pace.FullBoost && (c.Boost || craft.Boosting) ? craft.BoostMaxSpeed : craft.MaxSpeed)
                                        * craft.SurfaceSpeed * 1.05f,
                                        comfortable, Mathf.InverseLerp(12f, 95f, turn))
                             * Mathf.Lerp(0.88f, 1f, skill);
 
             // A rival trailing the leader raises its target speed to catch up
-            if (Leader != null && Leader != (HoverCraft)craft)
+            if (Leader != null && Leader != craft)
             {
                 leaderIndex = track.ClosestIndex(Leader.transform.position, leaderIndex);
                 float deficit = track.IndexDelta(lastIndex, leaderIndex) * track.Spacing;
                 // Only Medium and Hard (CatchUp above 0.08) get the shorter 30 m dead zone; past
                 // it the bonus grows over 300 m to the full CatchUp.
                 float deadZone = pace.CatchUp > 0.08f ? 30f : 60f;
-                if (deficit > 0f) target_ *= 1f + Mathf.Clamp01((deficit - deadZone) / 300f) * pace.CatchUp;
+                if (deficit > 0f) targetSpeed *= 1f + Mathf.Clamp01((deficit - deadZone) / 300f) * pace.CatchUp;
             }
 
             // Between the target and 8 above it the craft holds a part throttle rather than
             // braking.
-            if (speed < target_) c.Throttle = 1f;
-            else if (speed > target_ + 8f) c.Brake = Mathf.Clamp01((speed - target_) / 25f);
+            if (speed < targetSpeed) c.Throttle = 1f;
+            else if (speed > targetSpeed + 8f) c.Brake = Mathf.Clamp01((speed - targetSpeed) / 25f);
             else c.Throttle = 0.4f;
 
             // Feather into corners using the same soft air brakes
