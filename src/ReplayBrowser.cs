@@ -41,7 +41,7 @@ namespace ZalveZo
 
         private static readonly Color Dim = new Color(0.75f, 0.8f, 1f, 0.75f);
 
-        private GUIStyle heading, name, value, small;
+        private GUIStyle heading, nameStyle, value, small;
 
         void Awake() { instance = this; }
 
@@ -134,7 +134,7 @@ namespace ZalveZo
             if (heading == null)
             {
                 heading = NeonGui.WithDisplayFont(new GUIStyle { fontSize = 56, alignment = TextAnchor.MiddleCenter });
-                name = NeonGui.WithDisplayFont(new GUIStyle { fontSize = 28, alignment = TextAnchor.MiddleLeft });
+                nameStyle = NeonGui.WithDisplayFont(new GUIStyle { fontSize = 28, alignment = TextAnchor.MiddleLeft });
                 value = NeonGui.WithDisplayFont(new GUIStyle { fontSize = 20, alignment = TextAnchor.MiddleLeft });
                 small = new GUIStyle { fontSize = 18, alignment = TextAnchor.MiddleCenter };
             }
@@ -154,30 +154,30 @@ namespace ZalveZo
             var list = new Rect(W * 0.5f - 640f, 150f, 1280f, 760f);
             if (entries.Count == 0)
             {
-                NeonGui.Text(new Rect(0, 420, W, 40), "NO REPLAYS YET", NeonGui.Derive(name, 0, TextAnchor.MiddleCenter), Dim);
+                NeonGui.Text(new Rect(0, 420, W, 40), "NO REPLAYS YET", NeonGui.Derive(nameStyle, 0, TextAnchor.MiddleCenter), Dim);
                 NeonGui.Text(new Rect(0, 470, W, 30), "FINISH A RACE AND ITS REPLAY IS KEPT HERE  ·  SAVE ONE FROM ITS REPLAY TO KEEP IT FOR GOOD", small, new Color(Dim.r, Dim.g, Dim.b, 0.6f));
             }
             for (int j = 0; j < Shown && top + j < entries.Count; j++)
             {
                 int i = top + j;
                 var e = entries[i];
-                var w = e.Info;
-                var def = w.Def;
+                var info = e.Info;
+                var def = info.Def;
                 var tone = NeonTheme.PrimaryFor(def.Theme);
                 bool sel = i == selected;
                 var row = new Rect(list.x, list.y + j * 82, list.width, 74);
                 NeonGui.Box(row, sel ? new Color(tone.r * 0.14f, tone.g * 0.14f, tone.b * 0.14f, 0.95f) : new Color(1, 1, 1, 0.03f));
                 NeonGui.Box(new Rect(row.x, row.y, 5, row.height), sel ? new Color(tone.r, tone.g, tone.b, pulse) : new Color(tone.r, tone.g, tone.b, 0.5f));
                 var title = new Rect(row.x + 30, row.y + 4, 520, 40);
-                if (sel) NeonGui.Glow(title, def.Name, name, tone); else NeonGui.Text(title, def.Name, name, tone);
-                string found = w.When.ToString("MMM d, yyyy  h:mm tt").ToUpperInvariant();
-                string kind = def.Loop ? $"{w.Laps} LAP{(w.Laps == 1 ? "" : "S")}" : def.Drag ? "DRAG RACE" : "POINT TO POINT";
-                NeonGui.Text(new Rect(row.x + 30, row.y + 42, 520, 26), found + "   ·   " + kind, NeonGui.Derive(value, 18), Dim);
+                if (sel) NeonGui.Glow(title, def.Name, nameStyle, tone); else NeonGui.Text(title, def.Name, nameStyle, tone);
+                string date = info.When.ToString("MMM d, yyyy  h:mm tt").ToUpperInvariant();
+                string kind = def.Loop ? $"{info.Laps} LAP{(info.Laps == 1 ? "" : "S")}" : def.Drag ? "DRAG RACE" : "POINT TO POINT";
+                NeonGui.Text(new Rect(row.x + 30, row.y + 42, 520, 26), date + "   ·   " + kind, NeonGui.Derive(value, 18), Dim);
                 if (e.IsLast)
                     NeonGui.Text(new Rect(row.x + 560, row.y + 4, 200, 40), "LAST RACE", NeonGui.Derive(value, 18), NeonTheme.Accent);
-                NeonGui.Text(new Rect(row.x + 780, row.y, 200, row.height), $"{Ordinal(w.Place)} OF {w.Field}", value,
-                    w.Place == 1 ? new Color(1, 0.82f, 0.3f) : Color.white);
-                NeonGui.Text(new Rect(row.x + 990, row.y, 200, row.height), Clock(w.PlayerTime), value, Color.white);
+                NeonGui.Text(new Rect(row.x + 780, row.y, 200, row.height), $"{Ordinal(info.Place)} OF {info.Field}", value,
+                    info.Place == 1 ? new Color(1, 0.82f, 0.3f) : Color.white);
+                NeonGui.Text(new Rect(row.x + 990, row.y, 200, row.height), Clock(info.PlayerTime), value, Color.white);
                 if (sel && Time.unscaledTime - deleteArmedAt < 3f)
                     NeonGui.Glow(new Rect(row.xMax - 330, row.y, 310, row.height), "PRESS AGAIN TO DELETE", NeonGui.Derive(value, 18, TextAnchor.MiddleRight), new Color(1f, 0.3f, 0.35f));
                 var ev = Event.current;
