@@ -127,8 +127,7 @@ namespace ZalveZo
             if (surf != null)
             {
                 float beach;
-                TrackTheme theme = race.Def.Theme;
-                switch (theme)
+                switch (race.Def.Theme)
                 {
                     case TrackTheme.Coast: {
                         // Surf fades as the track climbs away from the water
