@@ -150,8 +150,7 @@ namespace ZalveZo
             // On a spinning station the floor is down, wherever that points.
             Vector3 down = spinGravity ? -road.Up : Vector3.down;
             Vector3 fall = down * look.Fall - body.linearVelocity;
-            var t = streaks.transform;
-            t.SetPositionAndRotation(cam.position - fall * (look.Life * 0.5f),
+            streaks.transform.SetPositionAndRotation(cam.position - fall * (look.Life * 0.5f),
                 Quaternion.FromToRotation(Vector3.forward, fall));
             var main = streaks.main;
             main.startSpeed = fall.magnitude;
