@@ -712,7 +712,7 @@ namespace ZalveZo
             browse = Array.IndexOf(Tracks.All, track);
             // Each browse restarts the half-second wait, so flipping through tracks loads only the
             // one the player stops on.
-            browseSettle = BrowseSettleTime;   // one horizontal beat to read, short enough that flipping is not endless
+            browseSettle = BrowseSettleTime;
             focusItem = from;
         }
 
@@ -806,7 +806,6 @@ namespace ZalveZo
 
         void OnGUI()
         {
-            // Everything is laid out on a 1080-pixel-high page, scaled to the window.
             if (race == null) return;
             // Everything is laid out on a 1080-high page; on a 1440-high window s is 1.333, and w
             // is the page width at that scale.
@@ -1110,7 +1109,6 @@ namespace ZalveZo
             // The rows start 30 units higher when Continue adds an extra line under itself.
             var y = saved != null ? 370f : 400f;
 
-            // Labelled rows start their content past the widest label.
             var labelStyle = NeonGui.Derive(subtitle, 20);
             labelStyle.font = NeonGui.Display;
             // Labelled rows start 28 units past the CHAMPIONSHIP label, the widest label.
